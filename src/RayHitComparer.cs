@@ -1,0 +1,22 @@
+/*
+ * Orders boxed RaycastHit values by ascending distance, for non-generic sorts such as Array.Sort
+ * with an IComparer.
+ */
+using System.Collections;
+using UnityEngine;
+
+namespace Battlemass
+{
+    public static partial class plyUtil
+    {
+        public class RayHitComparer : IComparer
+        {
+            public int Compare(object x, object y)
+            {
+                RaycastHit hitX = (RaycastHit)x;
+                float distance = hitX.distance;
+                return distance.CompareTo(((RaycastHit)y).distance);
+            }
+        }
+    }
+}
