@@ -335,7 +335,7 @@ namespace Battlemass
 			{
 				if (u.CanAttackTarget(fus[i]))
 				{
-					if (fus[i].type == Unit.UnitType.Building)
+					if (fus[i].type == Unit.UnitType.Base)
 					{
 						attackUnit = fus[i];
 						u.movesAvailable = 0;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TNet;
-using ply;
 
 namespace Battlemass
 {
@@ -80,7 +79,7 @@ namespace Battlemass
 		/// <summary>
 		/// Opponent player.
 		/// </summary>
-		public Player otherPlayer { get; private set; }
+		public TNet.Player otherPlayer { get; private set; }
 
 		/// <summary>
 		/// Networking state.
@@ -356,7 +355,7 @@ namespace Battlemass
 		/// <summary>
 		/// Player joined channel callback.
 		/// </summary>
-		protected void OnNetworkPlayerJoin(Player plr)
+		protected void OnNetworkPlayerJoin(TNet.Player plr)
 		{
 			Debug.Log("OnNetworkPlayerJoin: " + plr);
 			
@@ -376,7 +375,7 @@ namespace Battlemass
 		/// <summary>
 		/// Player left channel callback.
 		/// </summary>
-		protected void OnNetworkPlayerLeave(Player plr)
+		protected void OnNetworkPlayerLeave(TNet.Player plr)
 		{
 			Debug.Log("OnNetworkPlayerLeave: " + plr);
 
@@ -403,7 +402,7 @@ namespace Battlemass
 		/// <summary>
 		/// Player renamed callback.
 		/// </summary>
-		protected void OnNetworkPlayerRenamed(Player p, string previous)
+		protected void OnNetworkPlayerRenamed(TNet.Player p, string previous)
 		{
 			
 		}

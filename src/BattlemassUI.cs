@@ -841,7 +841,7 @@ public class BattlemassUI : MonoBehaviour {
 					}
 				}
 			} else if (GameSession.Instance.phase == Phase.Build) {
-				if (GameSession.Instance.selectedUnit.type == Unit.UnitType.Command) {
+				if (GameSession.Instance.selectedUnit.type == Unit.UnitType.Base) {
 					unitNfo.transform.FindChild("ActionButton").gameObject.SetActive(true);
 					unitNfo.transform.FindChild("ActionButton").GetComponent<Button>().interactable = true;
 					unitNfo.transform.FindChild("ActionButton/Text").GetComponent<Text>().text = "Build";
@@ -887,7 +887,7 @@ public class BattlemassUI : MonoBehaviour {
 		if (GameSession.Instance.phase == Phase.Build) {
 			// The build menu can also be opened for Harvester units here, even though the Build
 			// button is only shown for Command units.
-			if (GameSession.Instance.selectedUnit.type == Unit.UnitType.Command || GameSession.Instance.selectedUnit.type == Unit.UnitType.Harvester) {
+			if (GameSession.Instance.selectedUnit.type == Unit.UnitType.Base || GameSession.Instance.selectedUnit.type == Unit.UnitType.Harvester) {
 				ShowBuildMenu(true);
 			}
 		}
@@ -1045,7 +1045,7 @@ public class BattlemassUI : MonoBehaviour {
 	/// <summary>
 	/// Marker indices 0-6 match the panels cleared in ShowTutorial. Other values do nothing.
 	/// </summary>
-	public void TutorialMark(int i, bool show) {
+	public void TutorialMark(int i, bool show = true) {
 		switch (i) {
 		case 0:			
 			turnNfo.transform.FindChild("Flash").gameObject.SetActive(show);

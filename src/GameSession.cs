@@ -221,7 +221,7 @@ namespace Battlemass
                 {
                     this.StartGame();
                     BattlemassNet.Instance.state = BattlemassNet.State.Playing;
-                    BattlemassNet.Instance.tno.Send((byte)NetMsg.matchStarting, BattlemassNet.Instance.otherPlayer);
+                    BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnClientReadyToPlay, BattlemassNet.Instance.otherPlayer);
                 }
             }
             else
@@ -562,7 +562,7 @@ namespace Battlemass
             {
                 if(otherPlayer.type == Player.PlayerType.Remote)
                 {
-                    BattlemassNet.Instance.tno.Send((byte)NetMsg.phaseChanged, BattlemassNet.Instance.otherPlayer, (int)phase);
+                    BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnPhaseChange, BattlemassNet.Instance.otherPlayer, (int)phase);
                 }
                 if(GameGlobal.Instance.sessionType != SessionType.Tutorial)
                 {
@@ -593,7 +593,7 @@ namespace Battlemass
         {
             if(otherPlayer.type == Player.PlayerType.Remote)
             {
-                BattlemassNet.Instance.tno.Send((byte)NetMsg.turnChanged, BattlemassNet.Instance.otherPlayer);
+                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnEndOfTurn, BattlemassNet.Instance.otherPlayer);
             }
             turnNumber ++;
             ClearSelectedUnit();
@@ -672,7 +672,7 @@ namespace Battlemass
                 }
                 else if(phase == Phase.Harvest)
                 {
-                    if(selectedUnit.type == Unit.UnitType.Harvester || selectedUnit.type == Unit.UnitType.MainBuilding)
+                    if(selectedUnit.type == Unit.UnitType.Harvester || selectedUnit.type == Unit.UnitType.Base)
                     {
                         if(selectedUnit.hasAttackedThisTurn == false)
                         {
@@ -766,7 +766,7 @@ namespace Battlemass
         private static Color blueColour = new Color(0.0f, 0.7f, 1.0f, 1.0f);
         private static Color orangeColour = new Color(1.0f, 0.3f, 0.0f, 1.0f);
 
-        public void ShowTargetHighlighting(Unit unit, bool isInRange)
+        public void ShowTargetHighlighting(Unit unit, bool isInRange = true)
         {
             if(targetedHighlight != null)
             {
@@ -837,7 +837,7 @@ namespace Battlemass
                                     selectedUnit.AttackUnit(unitHlp, OnUnitAttackCompleted, false);
                                     if(otherPlayer.type == Player.PlayerType.Remote)
                                     {
-                                        BattlemassNet.Instance.tno.Send((byte)NetMsg.unitAttacking, BattlemassNet.Instance.otherPlayer, 
+                                        BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnAttackUnit, BattlemassNet.Instance.otherPlayer, 
                                                                         selectedUnit.ident, unitHlp.ident);
                                     }
                                     unitHlp = null;
@@ -878,7 +878,7 @@ namespace Battlemass
                                     CameraController.Instance.SetTarget(selectedUnit.transform);
                                     if(otherPlayer.type == Player.PlayerType.Remote)
                                     {
-                                        BattlemassNet.Instance.tno.Send((byte)NetMsg.unitMoving, BattlemassNet.Instance.otherPlayer, 
+                                        BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnMoveUnit, BattlemassNet.Instance.otherPlayer, 
                                                                         selectedUnit.ident, BattlemassNet.EncodeIntList(path));
                                     }
                                 }
@@ -1030,7 +1030,7 @@ namespace Battlemass
             CameraController.Instance.SetTarget(selectedUnit.transform);
             if(otherPlayer.type == Player.PlayerType.Remote)
             {
-                BattlemassNet.Instance.tno.Send((byte)NetMsg.carrierAction, BattlemassNet.Instance.otherPlayer, selectedUnit.ident);
+                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnCarrierAction, BattlemassNet.Instance.otherPlayer, selectedUnit.ident);
             }
         }
 
@@ -1088,7 +1088,7 @@ namespace Battlemass
                 GameGlobal.Instance.sessionType == SessionType.Internet))
             {
                 BattlemassNet.Instance.state = BattlemassNet.State.None;
-                BattlemassNet.Instance.tno.Send((byte)NetMsg.winnerFound, BattlemassNet.Instance.otherPlayer);
+                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnAcknowledge, BattlemassNet.Instance.otherPlayer);
                 if(BattlemassNet.Instance.oppHasAcknowledged == false)
                 {
                     Invoke("ShowSyncMessage", delay);
@@ -1133,7 +1133,7 @@ namespace Battlemass
 	                        PlayHarvestSound(Map.Instance.tiles[tileHlp.tileId].node.position);
                             if(otherPlayer.type == Player.PlayerType.Remote)
                             {
-                                BattlemassNet.Instance.tno.Send((byte)NetMsg.unitHarvesting, BattlemassNet.Instance.otherPlayer, selectedUnit.ident, tileHlp.tileId);
+                                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnHarvest, BattlemassNet.Instance.otherPlayer, selectedUnit.ident, tileHlp.tileId);
                             }
                             SelectNextHarvester(false);
 						}
@@ -1233,7 +1233,7 @@ namespace Battlemass
                             PlayPlacementSound(Map.Instance.tiles[tileHlp.tileId].node.position);
                             if(otherPlayer.type == Player.PlayerType.Remote)
                             {
-                                BattlemassNet.Instance.tno.Send((byte)NetMsg.unitPlacement, BattlemassNet.Instance.otherPlayer, unitIdent, tileHlp.tileId, unitForPlacementId);
+                                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnPlaceUnit, BattlemassNet.Instance.otherPlayer, unitIdent, tileHlp.tileId, unitForPlacementId);
                             }
                             CameraController.Instance.SetTarget(Map.Instance.tiles[tileHlp.tileId].go.transform);
                             ClearSelectedBuildUnit();
@@ -1529,7 +1529,7 @@ namespace Battlemass
                 GameGlobal.Instance.sessionType == SessionType.Internet)
             {
                 BattlemassNet.Instance.state = BattlemassNet.State.None;
-                BattlemassNet.Instance.tno.Send((byte)NetMsg.playerQuit, BattlemassNet.Instance.otherPlayer);
+                BattlemassNet.Instance.tno.Send((byte)BattlemassNet.RFCs.OnOpponentQuit, BattlemassNet.Instance.otherPlayer);
                 OnBaseDestroyed(localPlayer, 0, false);
             }
             else if(GameGlobal.Instance.sessionType == SessionType.Hotseat)

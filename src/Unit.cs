@@ -178,7 +178,7 @@ namespace Battlemass
 		/// </summary>
 		public bool CanReachTileIgnoringUnits (int idx)
 		{
-			List<int> path = Map.Instance.GetPath( tile.idx, idx, isCarrier, null, true );
+			List<int> path = Map.Instance.GetPath( tile.idx, idx, isCarrier, null, true, null );
 			if( path.Count > 0 )
 				return true;
 			
@@ -489,7 +489,7 @@ namespace Battlemass
 				}
 				else if( type == UnitType.Base )
 				{
-					GameSession.Instance.OnBaseDestroyed( owner );
+					GameSession.Instance.OnBaseDestroyed( owner, 2f, false );
 					Destroy( gameObject );
 					GameSession.fxHandler.StartBuildingExplosion( new Vector3(_tr.position.x,_tr.position.y+0.75f,_tr.position.z), owner.isBlue );
 				}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ply;
 
 public static class plyExtensions
 {

@@ -1,0 +1,108 @@
+// Stand-in for the DOTween tweening library (DG.Tweening): only the members the game calls.
+// Tweens are advanced by a hidden persistent "[DOTween]" object's Update, one engine frame at a time.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DG.Tweening
+{
+    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+
+    public delegate void TweenCallback();
+
+    /// <summary>Global settings and the list of running tweens.</summary>
+    public static class DOTween
+    {
+        public static bool useSafeMode = true;
+        public static bool defaultRecyclable;
+        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
+        public static Ease defaultEaseType = Ease.OutQuad;
+
+        static readonly List<Tween> tweens = new List<Tween>();
+        static DOTweenComponent component;
+
+        public static void Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null)
+        {
+            if (recycleAllByDefault.HasValue) defaultRecyclable = recycleAllByDefault.Value;
+            if (useSafeMode.HasValue) DOTween.useSafeMode = useSafeMode.Value;
+            if (logBehaviour.HasValue) DOTween.logBehaviour = logBehaviour.Value;
+            EnsureComponent();
+        }
+
+        /// <summary>Creates the driver object when it is missing (first use, or destroyed by a reset).</summary>
+        static void EnsureComponent()
+        {
+            if (component != null) return;
+            // Tweens left from a destroyed driver belong to a world that is gone.
+            tweens.Clear();
+            GameObject go = new GameObject("[DOTween]");
+            component = go.AddComponent<DOTweenComponent>();
+            UnityEngine.Object.DontDestroyOnLoad(go);
+        }
+
+        internal static void Add(Tween t)
+        {
+            EnsureComponent();
+            tweens.Add(t);
+        }
+
+        /// <summary>Advances every running tween by deltaTime; called from the driver's Update.</summary>
+        internal static void Update(float deltaTime)
+        {
+            if (tweens.Count == 0) return;
+            // A copy: OnComplete callbacks start new tweens, which first run on the next frame.
+            Tween[] running = tweens.ToArray();
+            foreach (Tween t in running)
+            {
+                if (!t.active) continue;
+                if (!t.TargetAlive())
+                {
+                    t.active = false;
+                    tweens.Remove(t);
+                    continue;
+                }
+                bool done;
+                if (useSafeMode)
+                {
+                    try { done = t.Advance(deltaTime); }
+                    catch (Exception e)
+                    {
+                        Debug.LogWarning("DOTween: tween dropped after an error: " + e);
+                        t.active = false;
+                        tweens.Remove(t);
+                        continue;
+                    }
+                }
+                else
+                {
+                    done = t.Advance(deltaTime);
+                }
+                if (done)
+                {
+                    t.active = false;
+                    tweens.Remove(t);
+                    TweenCallback cb = t.onComplete;
+                    t.onComplete = null;
+                    if (cb != null)
+                    {
+                        if (useSafeMode)
+                        {
+                            try { cb(); }
+                            catch (Exception e) { Debug.LogWarning("DOTween: OnComplete callback error: " + e); }
+                        }
+                        else cb();
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>The hidden driver: its Update advances all tweens by Time.deltaTime.</summary>
+    public class DOTweenComponent : MonoBehaviour
+    {
+        void Update()
+        {
+            DOTween.Update(Time.deltaTime);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for the engine (Unity): MonoBehaviour — the base of scripts; message methods (Awake,
+// Start, Update, ...) are found by name by the engine core; Invoke / InvokeRepeating /
+// CancelInvoke / IsInvoking call methods by name; print.
+using System;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        public void Invoke(string methodName, float time)
+        {
+            EngineCore.AddInvoke(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            EngineCore.AddInvoke(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke() { EngineCore.CancelInvokes(this, null); }
+        public void CancelInvoke(string methodName) { EngineCore.CancelInvokes(this, methodName ?? ""); }
+        public bool IsInvoking() { return EngineCore.IsInvoking(this, null); }
+        public bool IsInvoking(string methodName) { return EngineCore.IsInvoking(this, methodName ?? ""); }
+
+        public static void print(object message) { Debug.Log(message); }
+
+        public bool useGUILayout { get; set; }
+    }
+}

@@ -1,0 +1,106 @@
+// Stand-in for the engine (Unity): Screen, Resolution, SleepTimeout, Cursor and QualitySettings —
+// plain stored state with the engine's defaults (Unity's six default quality level names).
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width;
+        public int height;
+        public int refreshRate;
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public static class Cursor
+    {
+        public static bool visible { get { return Screen.showCursor; } set { Screen.showCursor = value; } }
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public static class Screen
+    {
+        private static readonly int[,] sizes = { { 800, 600 }, { 1024, 768 }, { 1280, 720 }, { 1280, 1024 }, { 1600, 900 }, { 1920, 1080 } };
+
+        public static int width { get; private set; } = 1024;
+        public static int height { get; private set; } = 768;
+        public static bool fullScreen { get; set; }
+        public static bool showCursor { get; set; } = true;
+        public static bool lockCursor { get; set; }
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static float dpi { get { return 96f; } }
+
+        /// <summary>The resolutions the display offers, smallest first.</summary>
+        public static Resolution[] resolutions
+        {
+            get
+            {
+                Resolution[] list = new Resolution[sizes.GetLength(0)];
+                for (int i = 0; i < list.Length; i++)
+                {
+                    list[i] = new Resolution { width = sizes[i, 0], height = sizes[i, 1], refreshRate = 60 };
+                }
+                return list;
+            }
+        }
+
+        public static Resolution currentResolution
+        {
+            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            if (width > 0 && height > 0)
+            {
+                Screen.width = width;
+                Screen.height = height;
+            }
+            fullScreen = fullscreen;
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreen);
+        }
+
+        internal static void Reset()
+        {
+            width = 1024;
+            height = 768;
+            fullScreen = false;
+            showCursor = true;
+            lockCursor = false;
+            sleepTimeout = SleepTimeout.SystemSetting;
+            Cursor.lockState = CursorLockMode.None;
+        }
+    }
+
+    public static class QualitySettings
+    {
+        private static readonly string[] levelNames = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        private const int DefaultLevel = 5;
+        private static int level = DefaultLevel;
+
+        public static string[] names { get { return (string[])levelNames.Clone(); } }
+        public static int GetQualityLevel() { return level; }
+        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        {
+            if (index < 0 || index >= levelNames.Length) return;
+            level = index;
+        }
+        public static void IncreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(level + 1, applyExpensiveChanges); }
+        public static void DecreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(level - 1, applyExpensiveChanges); }
+        public static int antiAliasing { get; set; }
+        public static int vSyncCount { get; set; } = 1;
+
+        internal static void Reset() { level = DefaultLevel; antiAliasing = 0; vSyncCount = 1; }
+    }
+}
