@@ -1,15 +1,9 @@
-// Stand-in for the engine (Unity): Application (scene loading by registered name, dataPath, Quit,
-// platform facts) and the 4.x-era level API.
+// Stand-in for the engine (Unity): Application — the 4.x-era level API (scenes are builders
+// registered by name through EngineHost), dataPath, isPlaying and Quit.
 using System;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
-    }
-
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
@@ -23,15 +17,6 @@ namespace UnityEngine
         public static string loadedLevelName { get { return EngineCore.loadedLevelName; } }
         public static string version { get { return "1.0"; } }
         public static string unityVersion { get { return "4.6.0 (stand-in)"; } }
-        public static RuntimePlatform platform
-        {
-            get
-            {
-                if (OperatingSystem.IsWindows()) return RuntimePlatform.WindowsPlayer;
-                if (OperatingSystem.IsMacOS()) return RuntimePlatform.OSXPlayer;
-                return RuntimePlatform.LinuxPlayer;
-            }
-        }
 
         /// <summary>Destroys every object not kept by DontDestroyOnLoad, then builds the named scene.</summary>
         public static void LoadLevel(string name) { EngineCore.LoadScene(name, false); }

@@ -10,7 +10,6 @@ namespace UnityEngine
         private int m_Samples;
         private int m_Frequency = 44100;
         private int m_Channels = 1;
-        private float[] data;
 
         public float length { get { return m_Frequency <= 0 ? 0f : (float)m_Samples / m_Frequency; } }
         public int samples { get { return m_Samples; } }
@@ -34,19 +33,6 @@ namespace UnityEngine
             return Create(name, lengthSamples, channels, frequency, stream);
         }
 
-        public bool SetData(float[] samples, int offsetSamples)
-        {
-            if (data == null) data = new float[m_Samples * m_Channels];
-            Array.Copy(samples, 0, data, offsetSamples * m_Channels, Math.Min(samples.Length, data.Length - offsetSamples * m_Channels));
-            return true;
-        }
-
-        public bool GetData(float[] samples, int offsetSamples)
-        {
-            if (data == null) { Array.Clear(samples, 0, samples.Length); return true; }
-            Array.Copy(data, offsetSamples * m_Channels, samples, 0, Math.Min(samples.Length, data.Length - offsetSamples * m_Channels));
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour
@@ -124,8 +110,6 @@ namespace UnityEngine
 
         public void Play(ulong delay) { Play(); }
         public void PlayDelayed(float delay) { Play(); startedAt = Time.time + delay; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         public void Stop()
         {
@@ -157,9 +141,6 @@ namespace UnityEngine
             playing = false;
             paused = false;
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 
     public class AudioListener : Behaviour

@@ -1,6 +1,6 @@
 // Stand-in for the engine (Unity): rendering-side state without drawing — Renderer (and mesh /
-// skinned / particle renderers), Material, Shader, Texture/Texture2D, Sprite, Mesh/MeshFilter,
-// Light, ParticleSystem (plays over game time) and Animator (current state by hash).
+// skinned / particle renderers), Material, Shader, Sprite, Light, ParticleSystem (plays over
+// game time) and Animator (the current state, by name hash).
 using System;
 using System.Collections.Generic;
 
@@ -16,48 +16,8 @@ namespace UnityEngine
         }
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
-    public class Texture2D : Texture
-    {
-        private Color[] pixels;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[Math.Max(0, width * height)]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-        public Color GetPixel(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : new Color(); }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public void Apply() { }
-    }
-
     public class Sprite : Object
     {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            Sprite s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            return s;
-        }
-    }
-
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-    }
-
-    public class MeshFilter : Component
-    {
-        private Mesh m_Mesh;
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-        public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
     }
 
     public class Material : Object
@@ -65,7 +25,6 @@ namespace UnityEngine
         private Shader m_Shader;
         private Dictionary<string, Color> colors = new Dictionary<string, Color>();
         private Dictionary<string, float> floats = new Dictionary<string, float>();
-        private Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Material(Shader shader)
         {
@@ -80,7 +39,6 @@ namespace UnityEngine
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
             floats = new Dictionary<string, float>(source.floats);
-            textures = new Dictionary<string, Texture>(source.textures);
         }
 
         internal Material Copy()
@@ -90,18 +48,15 @@ namespace UnityEngine
 
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public int renderQueue { get; set; } = -1;
 
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
         public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : new Color(0f, 0f, 0f, 0f); }
         public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
         public float GetFloat(string propertyName) { float f; return floats.TryGetValue(propertyName, out f) ? f : 0f; }
-        public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
-        public Texture GetTexture(string propertyName) { Texture t; return textures.TryGetValue(propertyName, out t) ? t : null; }
         public bool HasProperty(string propertyName)
         {
-            return colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName) || textures.ContainsKey(propertyName);
+            return colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName);
         }
     }
 
@@ -172,20 +127,8 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
+    public class SkinnedMeshRenderer : Renderer { }
     public class ParticleSystemRenderer : Renderer { }
-    public class LineRenderer : Renderer
-    {
-        private Vector3[] points = new Vector3[0];
-        public bool useWorldSpace { get; set; } = true;
-        public void SetVertexCount(int count) { Array.Resize(ref points, Math.Max(0, count)); }
-        public void SetPosition(int index, Vector3 position) { if (index >= 0 && index < points.Length) points[index] = position; }
-        public void SetWidth(float start, float end) { }
-        public void SetColors(Color start, Color end) { }
-    }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
@@ -314,15 +257,12 @@ namespace UnityEngine
         public bool IsName(string name) { return Animator.StringToHash(name) == hash; }
     }
 
-    /// <summary>Keeps the state last played (by name hash) and the parameters set.</summary>
+    /// <summary>Keeps the state last played (by name hash).</summary>
     public class Animator : Behaviour
     {
         private int m_DefaultState;
         [NonSerialized] private int currentState;
         [NonSerialized] private bool statePlayed;
-        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        private readonly Dictionary<int, int> ints = new Dictionary<int, int>();
 
         public float speed { get; set; } = 1f;
 
@@ -365,21 +305,5 @@ namespace UnityEngine
             return info;
         }
 
-        public void SetFloat(string name, float value) { floats[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { floats[id] = value; }
-        public float GetFloat(string name) { float v; return floats.TryGetValue(StringToHash(name), out v) ? v : 0f; }
-        public float GetFloat(int id) { float v; return floats.TryGetValue(id, out v) ? v : 0f; }
-        public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { bools[id] = value; }
-        public bool GetBool(string name) { bool v; return bools.TryGetValue(StringToHash(name), out v) && v; }
-        public bool GetBool(int id) { bool v; return bools.TryGetValue(id, out v) && v; }
-        public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { ints[id] = value; }
-        public int GetInteger(string name) { int v; return ints.TryGetValue(StringToHash(name), out v) ? v : 0; }
-        public int GetInteger(int id) { int v; return ints.TryGetValue(id, out v) ? v : 0; }
-        public void SetTrigger(string name) { bools[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { bools[id] = true; }
-        public void ResetTrigger(string name) { bools[StringToHash(name)] = false; }
-        public void ResetTrigger(int id) { bools[id] = false; }
     }
 }
