@@ -364,9 +364,9 @@ namespace Battlemass
 				BattlemassUI.Instance.ShowMessage(string.Empty, "Opponent connected. Setting up match ...", BattlemassUI.Icon_Wait);
 
 				otherPlayer = plr;
-				state = State.WaitingToStart;
-				
 				StopBroadcastingServer();
+				
+				state = State.WaitingToStart;
 
 				tno.Send((byte)RFCs.OnMatchData, otherPlayer, Map.Instance.EnodeMapData());
 			}

@@ -335,6 +335,7 @@ namespace Battlemass
         audioSources[0].Stop();
         audioSources[1].Stop();
         audioSources[0].clip = lobbyMusic;
+        audioSources[0].volume = gameSettings.musicVolume;
         audioSources[0].loop = true;
         audioSources[0].Play();
       }

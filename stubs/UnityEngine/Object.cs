@@ -34,7 +34,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             Object o = other as Object;
-            if (o == null && other != null) return false;
+            if (ReferenceEquals(o, null) && other != null) return false;
             return this == o;
         }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -164,7 +164,7 @@ namespace UnityEngine
             dt.localPosition = st.localPosition;
             dt.localRotation = st.localRotation;
             dt.localScale = st.localScale;
-            CopyFields(st, dt, st.GetType(), typeof(Transform), map, true);
+            CopyPlain(st, dt, st.GetType(), typeof(Transform), map, true, 0);
             foreach (Component c in src.components)
             {
                 if (c is Transform || !Object.IsAlive(c)) continue;
@@ -185,32 +185,10 @@ namespace UnityEngine
             Renderer fr = from as Renderer;
             if (fr != null) ((Renderer)to).enabled = fr.enabled;
             Type stop = from is MonoBehaviour ? typeof(MonoBehaviour) : from is Behaviour ? typeof(Behaviour) : typeof(Component);
-            CopyFields(from, to, from.GetType(), stop, map, IsEngineType(from.GetType()));
+            CopyPlain(from, to, from.GetType(), stop, map, IsEngineType(from.GetType()), 0);
         }
 
         private static bool IsEngineType(Type t) { return t.Assembly == EngineAssembly; }
-
-        /// <summary>Copies the fields declared between type and stop (exclusive).</summary>
-        private static void CopyFields(object from, object to, Type type, Type stop, Dictionary<object, object> map, bool all)
-        {
-            for (Type t = type; t != null && t != stop && t != typeof(object); t = t.BaseType)
-            {
-                bool engine = all || IsEngineType(t);
-                foreach (FieldInfo f in t.GetFields(InstanceFields))
-                {
-                    if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                    if (!engine)
-                    {
-                        if (f.IsInitOnly) continue;
-                        if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                        if (!IsSerializableType(f.FieldType)) continue;
-                    }
-                    else if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    object value;
-                    if (TryCopyValue(f.GetValue(from), f.FieldType, map, engine, 0, out value)) f.SetValue(to, value);
-                }
-            }
-        }
 
         private static bool IsSerializableType(Type t)
         {
@@ -297,19 +275,21 @@ namespace UnityEngine
             object obj;
             try { obj = Activator.CreateInstance(t, true); }
             catch { obj = RuntimeHelpers.GetUninitializedObject(t); }
-            CopyPlain(value, obj, t, map, engine || IsEngineType(t), depth);
+            CopyPlain(value, obj, t, typeof(ValueType), map, engine || IsEngineType(t), depth);
             result = obj;
             return true;
         }
 
-        private static void CopyPlain(object from, object to, Type type, Dictionary<object, object> map, bool engine, int depth)
+        /// <summary>Copies the fields declared between type and stop (exclusive).</summary>
+        private static void CopyPlain(object from, object to, Type type, Type stop, Dictionary<object, object> map, bool engine, int depth)
         {
-            for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+            for (Type t = type; t != null && t != stop && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
             {
+                bool eng = engine || IsEngineType(t);
                 foreach (FieldInfo f in t.GetFields(InstanceFields))
                 {
                     if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                    if (!engine)
+                    if (!eng)
                     {
                         if (f.IsInitOnly) continue;
                         if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
@@ -317,7 +297,7 @@ namespace UnityEngine
                     }
                     else if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object v;
-                    if (TryCopyValue(f.GetValue(from), f.FieldType, map, engine, depth + 1, out v)) f.SetValue(to, v);
+                    if (TryCopyValue(f.GetValue(from), f.FieldType, map, eng, depth + 1, out v)) f.SetValue(to, v);
                 }
             }
         }
