@@ -1076,7 +1076,7 @@ namespace Battlemass
             {
                 return;
             }
-            acknowledgeTimer = 0;
+            acknowledgeTimer = delay;
             activity = Activity.BaseExploding;
             Paused = true;
             ClearSelectedUnit();
