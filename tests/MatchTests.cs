@@ -87,6 +87,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EachWeaponsAttackEndsInDamage()
+		{
+			// Slug, Scout, Ant, Tank and Artillery carry the five weapons (damage 1, 2, 2, 3, 3);
+			// 167 is next to 168 and 204 two steps from it, all on the flat ring round the blue base.
+			foreach ((int fab, int target, int health) in new[] { (1, 167, 7), (2, 204, 6), (3, 167, 6), (4, 204, 5), (5, 204, 5) })
+			{
+				using TestGame game = new TestGame();
+				Start(game, "Hotseat");
+				GameSession s = GameSession.Instance;
+				Place(s.player1, 168, fab);
+				Place(s.player2, target, 4);
+				s.SetPhase(Phase.Combat);
+				string screen = Play(game, "tile 168", "tile " + target, "wait 3");
+				Assert.Contains("unit: red Red Tank() tile " + target + " health " + health + "/8", screen);
+			}
+		}
+
+		[Fact]
 		public void HotseatHarvestBuildAndNextTurn()
 		{
 			using TestGame game = new TestGame();
