@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { ErrorsOnly }
 
     public delegate void TweenCallback();
 
@@ -14,18 +14,13 @@ namespace DG.Tweening
     public static class DOTween
     {
         public static bool useSafeMode = true;
-        public static bool defaultRecyclable;
-        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
-        public static Ease defaultEaseType = Ease.OutQuad;
 
         static readonly List<Tween> tweens = new List<Tween>();
         static DOTweenComponent component;
 
         public static void Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null)
         {
-            if (recycleAllByDefault.HasValue) defaultRecyclable = recycleAllByDefault.Value;
             if (useSafeMode.HasValue) DOTween.useSafeMode = useSafeMode.Value;
-            if (logBehaviour.HasValue) DOTween.logBehaviour = logBehaviour.Value;
             EnsureComponent();
         }
 

@@ -23,12 +23,12 @@ namespace DG.Tweening
         public static Tweener DOLookAt(this Transform target, Vector3 towards, float duration,
             AxisConstraint axisConstraint = AxisConstraint.None, Vector3? up = null)
         {
-            return Start(new LookAtTweener(target, towards, duration, axisConstraint, up ?? Vector3.up));
+            return Start(new LookAtTweener(target, towards, duration, up ?? Vector3.up));
         }
 
-        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear)
+        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType)
         {
-            return Start(new PathTweener(target, path, duration, pathType));
+            return Start(new PathTweener(target, path, duration));
         }
 
         static Tweener Start(Tweener t)

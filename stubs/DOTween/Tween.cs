@@ -5,17 +5,11 @@ using UnityEngine;
 namespace DG.Tweening
 {
     /// <summary>Unset means the default ease (OutQuad).</summary>
-    public enum Ease
-    {
-        Unset, Linear,
-        InSine, OutSine, InOutSine,
-        InQuad, OutQuad, InOutQuad,
-        InCubic, OutCubic, InOutCubic,
-    }
+    public enum Ease { Unset, Linear }
 
-    public enum PathType { Linear, CatmullRom }
+    public enum PathType { CatmullRom }
 
-    public enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8, W = 16 }
+    public enum AxisConstraint { None = 0 }
 
     /// <summary>
     /// A running tween on a transform. Start values are taken at its first update; it ends
@@ -30,8 +24,6 @@ namespace DG.Tweening
         internal bool active = true;
         internal Ease ease = Ease.Unset;
         internal TweenCallback onComplete;
-
-        public bool IsActive() { return active; }
 
         internal bool TargetAlive() { return target != null; }
 
@@ -67,22 +59,8 @@ namespace DG.Tweening
         {
             if (t <= 0f) return 0f;
             if (t >= 1f) return 1f;
-            switch (e)
-            {
-                case Ease.Linear: return t;
-                case Ease.InSine: return 1f - (float)Math.Cos(t * Math.PI * 0.5);
-                case Ease.OutSine: return (float)Math.Sin(t * Math.PI * 0.5);
-                case Ease.InOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1f);
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: { float u = 1f - t; return 1f - u * u * u; }
-                case Ease.InOutCubic: return t < 0.5f ? 4f * t * t * t : 1f - 4f * (1f - t) * (1f - t) * (1f - t);
-                case Ease.OutQuad:
-                case Ease.Unset:
-                default:
-                    return 1f - (1f - t) * (1f - t);
-            }
+            if (e == Ease.Linear) return t;
+            return 1f - (1f - t) * (1f - t); // OutQuad
         }
     }
 
@@ -162,22 +140,18 @@ namespace DG.Tweening
     internal sealed class LookAtTweener : Tweener
     {
         readonly Vector3 towards;
-        readonly AxisConstraint axis;
         readonly Vector3 up;
         Quaternion start, end;
 
-        internal LookAtTweener(Transform target, Vector3 towards, float duration, AxisConstraint axis, Vector3 up)
+        internal LookAtTweener(Transform target, Vector3 towards, float duration, Vector3 up)
         {
-            this.target = target; this.towards = towards; this.duration = duration; this.axis = axis; this.up = up;
+            this.target = target; this.towards = towards; this.duration = duration; this.up = up;
         }
 
         protected override void OnStart()
         {
             start = target.rotation;
             Vector3 dir = towards - target.position;
-            // A constraint keeps the turn about that one axis only.
-            if (axis == AxisConstraint.Y) dir.y = 0f;
-            else if (axis == AxisConstraint.X) dir.x = 0f;
             if (dir.x * dir.x + dir.y * dir.y + dir.z * dir.z < 1e-12f)
                 end = start;
             else
@@ -195,14 +169,13 @@ namespace DG.Tweening
     {
         const int SamplesPerSegment = 16;
         readonly Vector3[] waypoints;
-        readonly PathType pathType;
         Vector3[] pts;        // start position followed by the waypoints
         Vector3[] samples;    // points along the whole path
         float[] lengths;      // cumulative length at each sample
 
-        internal PathTweener(Transform target, Vector3[] waypoints, float duration, PathType pathType)
+        internal PathTweener(Transform target, Vector3[] waypoints, float duration)
         {
-            this.target = target; this.duration = duration; this.pathType = pathType;
+            this.target = target; this.duration = duration;
             this.waypoints = waypoints == null ? new Vector3[0] : (Vector3[])waypoints.Clone();
         }
 
@@ -213,7 +186,7 @@ namespace DG.Tweening
             Array.Copy(waypoints, 0, pts, 1, waypoints.Length);
 
             int segs = pts.Length - 1;
-            int per = pathType == PathType.Linear ? 1 : SamplesPerSegment;
+            const int per = SamplesPerSegment;
             samples = new Vector3[segs * per + 1];
             lengths = new float[samples.Length];
             samples[0] = pts[0];

@@ -34,10 +34,7 @@ namespace TNet
 		internal void Start()
 		{
 			if (lobby == null) return; // nothing to reach: never active
-			Thread t = new Thread(Run);
-			t.IsBackground = true;
-			t.Name = "TNet lobby link";
-			t.Start();
+			Wire.StartThread("TNet lobby link", Run);
 		}
 
 		/// <summary>Withdraws the registration and closes the link.</summary>
@@ -51,8 +48,7 @@ namespace TNet
 			{
 				if (socket == null) return;
 				try { Wire.SendAll(socket, Wire.Frame(Packet.Unregister, null)); } catch (Exception) { }
-				try { socket.Shutdown(SocketShutdown.Both); } catch (Exception) { }
-				try { socket.Close(); } catch (Exception) { }
+				Wire.Close(socket);
 				socket = null;
 			}
 		}

@@ -90,10 +90,7 @@ namespace TNet
 
 			public void Start()
 			{
-				Thread t = new Thread(Run);
-				t.IsBackground = true;
-				t.Name = "TNet lobby client";
-				t.Start();
+				Wire.StartThread("TNet lobby client", Run);
 			}
 
 			public void Stop()
@@ -103,8 +100,7 @@ namespace TNet
 				lock (sockLock)
 				{
 					if (socket == null) return;
-					try { socket.Shutdown(SocketShutdown.Both); } catch (Exception) { }
-					try { socket.Close(); } catch (Exception) { }
+					Wire.Close(socket);
 					socket = null;
 				}
 			}

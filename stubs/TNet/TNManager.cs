@@ -7,7 +7,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 
 namespace TNet
@@ -335,10 +334,7 @@ namespace TNet
 
 		public void Start()
 		{
-			Thread t = new Thread(Run);
-			t.IsBackground = true;
-			t.Name = "TNet client";
-			t.Start();
+			Wire.StartThread("TNet client", Run);
 		}
 
 		/// <summary>Sends a frame (main thread); a failure shows up as the connection closing.</summary>
@@ -546,10 +542,7 @@ namespace TNet
 				return false;
 			}
 			socket = s;
-			Thread t = new Thread(Run);
-			t.IsBackground = true;
-			t.Name = "TNet UDP " + port;
-			t.Start();
+			Wire.StartThread("TNet UDP " + port, Run);
 			return true;
 		}
 

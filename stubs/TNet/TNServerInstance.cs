@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 
 namespace TNet
@@ -18,7 +17,6 @@ namespace TNet
 		public enum Type
 		{
 			Lan,
-			Udp,
 			Tcp,
 		}
 
@@ -29,9 +27,6 @@ namespace TNet
 
 		/// <summary>The game server (the last one started; never null).</summary>
 		public static GameServer game { get { return mGame; } }
-
-		/// <summary>Is the game server running?</summary>
-		public static bool isActive { get { return mGame.isActive; } }
 
 		/// <summary>Starts a game server without a remote lobby (tcpPort: its TCP port). The UDP port,
 		/// a local lobby port and the save file are not supported by this stand-in (pass 0, 0, null).</summary>
@@ -59,7 +54,7 @@ namespace TNet
 			if (useLobby)
 			{
 				g.lobbyLink = new LobbyServerLink(remoteLobby, serverName ?? "",
-					new IPEndPoint(IPAddress.Loopback, g.tcpPort));
+					new IPEndPoint(IPAddress.Loopback, g.port));
 				g.lobbyLink.Start();
 			}
 			mGame = g;
@@ -76,12 +71,10 @@ namespace TNet
 	}
 
 	/// <summary>The game server: players, channels and RFC relaying, on a thread of its own.</summary>
-	public class GameServer
+	public class GameServer : TcpServer
 	{
-		private class Peer
+		private class Client : Peer
 		{
-			public Socket socket;
-			public readonly FrameBuffer input = new FrameBuffer();
 			public int id;
 			public string name = "Guest";
 			public bool greeted;
@@ -94,90 +87,33 @@ namespace TNet
 			public string password = "";
 			public int playerLimit;
 			public bool persistent;
-			public readonly System.Collections.Generic.List<Peer> peers = new System.Collections.Generic.List<Peer>();
+			public readonly System.Collections.Generic.List<Client> peers = new System.Collections.Generic.List<Client>();
 		}
 
 		/// <summary>The link to the lobby server; null when the server has no lobby.</summary>
 		public LobbyServerLink lobbyLink;
 
-		private Socket listener;
-		private Thread thread;
-		private volatile bool stopRequested;
-		private volatile bool mActive;
-		private int mPort;
 		private int nextPlayerId = 1;
-		private readonly System.Collections.Generic.List<Peer> peers = new System.Collections.Generic.List<Peer>();
-		private readonly Dictionary<Socket, Peer> bySocket = new Dictionary<Socket, Peer>();
 		private readonly Dictionary<int, Channel> channels = new Dictionary<int, Channel>();
-		private readonly byte[] recvBuf = new byte[65536];
 
-		public bool isActive { get { return mActive; } }
-		public int tcpPort { get { return mPort; } }
+		internal bool Start(int port) { return Start(port, "TNet game server "); }
 
-		internal bool Start(int port)
+		private protected override Peer NewPeer() { return new Client { id = nextPlayerId++ }; }
+
+		private protected override void ListenFailed(int port, SocketException e)
 		{
-			// No ReuseAddress: .NET on Linux already allows rebinding over TIME_WAIT, and its
-			// ReuseAddress adds SO_REUSEPORT, which would let a second server bind the same port.
-			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			try
-			{
-				s.Bind(new IPEndPoint(IPAddress.Loopback, port));
-				s.Listen(16);
-			}
-			catch (SocketException e)
-			{
-				Debug.LogWarning("TNet: unable to start the game server on TCP port " + port + ": " + e.Message);
-				s.Close();
-				return false;
-			}
-			listener = s;
-			mPort = ((IPEndPoint)s.LocalEndPoint).Port;
-			mActive = true;
-			thread = new Thread(Run);
-			thread.IsBackground = true;
-			thread.Name = "TNet game server " + mPort;
-			thread.Start();
-			return true;
+			Debug.LogWarning("TNet: unable to start the game server on TCP port " + port + ": " + e.Message);
 		}
 
-		/// <summary>Stops the server; what its players sent before this is still handled.</summary>
-		internal void Stop()
+		private protected override void Failed(Exception e)
 		{
-			if (thread == null) return;
-			stopRequested = true;
-			if (Thread.CurrentThread != thread) thread.Join(3000);
-			thread = null;
-			mActive = false;
+			Debug.LogError("TNet: game server failed: " + e);
 		}
 
-		private void Run()
+		/// <summary>Final pass: handles whatever already arrived (e.g. a last RFC from a player that
+		/// is leaving) before everything is closed.</summary>
+		private protected override void Stopping()
 		{
-			try
-			{
-				while (!stopRequested)
-				{
-					System.Collections.Generic.List<Socket> readable = new System.Collections.Generic.List<Socket>();
-					readable.Add(listener);
-					foreach (Peer p in peers) readable.Add(p.socket);
-					Socket.Select(readable, null, null, 50000);
-					foreach (Socket s in readable)
-					{
-						if (s == listener) Accept();
-						else
-						{
-							Peer p;
-							if (bySocket.TryGetValue(s, out p)) Receive(p);
-						}
-					}
-				}
-			}
-			catch (Exception e)
-			{
-				Debug.LogError("TNet: game server failed: " + e);
-			}
-			// Final pass: handle whatever already arrived (e.g. a last RFC from a player that is
-			// leaving), then close everything.
-			try { listener.Close(); } catch (Exception) { }
 			foreach (Peer p in peers.ToArray())
 			{
 				try
@@ -189,64 +125,12 @@ namespace TNet
 				}
 				catch (Exception) { }
 			}
-			foreach (Peer p in peers.ToArray()) Close(p);
-			peers.Clear();
-			bySocket.Clear();
 			channels.Clear();
-			mActive = false;
 		}
 
-		private void Accept()
+		private protected override void Handle(Peer peer, byte[] payload)
 		{
-			Socket s;
-			try { s = listener.Accept(); }
-			catch (SocketException) { return; }
-			s.NoDelay = true;
-			Peer p = new Peer();
-			p.socket = s;
-			p.id = nextPlayerId++;
-			peers.Add(p);
-			bySocket[s] = p;
-		}
-
-		/// <summary>Reads what the peer sent and handles each complete frame; false once it is gone.</summary>
-		private bool Receive(Peer p)
-		{
-			int n;
-			try { n = p.socket.Receive(recvBuf); }
-			catch (Exception) { n = 0; }
-			if (n <= 0)
-			{
-				Drop(p);
-				return false;
-			}
-			p.input.Append(recvBuf, n);
-			try
-			{
-				byte[] payload;
-				while (p.socket != null && (payload = p.input.Next()) != null) Handle(p, payload);
-			}
-			catch (Exception e)
-			{
-				if (e is EndOfStreamException || e is InvalidDataException || e is IOException)
-				{
-					Drop(p);
-					return false;
-				}
-				throw;
-			}
-			return p.socket != null;
-		}
-
-		private void SendTo(Peer p, byte[] frame)
-		{
-			if (p.socket == null) return;
-			try { Wire.SendAll(p.socket, frame); }
-			catch (Exception) { }
-		}
-
-		private void Handle(Peer p, byte[] payload)
-		{
+			Client p = (Client)peer;
 			Packet type;
 			BinaryReader r = Wire.Open(payload, out type);
 			if (!p.greeted && type != Packet.Hello)
@@ -262,14 +146,14 @@ namespace TNet
 					string name = r.ReadString();
 					if (version != Wire.Version)
 					{
-						SendTo(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w) { w.Write("Version mismatch"); }));
+						Send(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w) { w.Write("Version mismatch"); }));
 						Drop(p);
 						return;
 					}
 					p.name = string.IsNullOrEmpty(name) ? "Guest" : name;
 					p.greeted = true;
 					int id = p.id;
-					SendTo(p, Wire.Frame(Packet.Welcome, delegate (BinaryWriter w) { w.Write(id); }));
+					Send(p, Wire.Frame(Packet.Welcome, delegate (BinaryWriter w) { w.Write(id); }));
 					break;
 				}
 				case Packet.JoinChannel:
@@ -286,7 +170,7 @@ namespace TNet
 					if (p.channel != null)
 					{
 						LeaveChannel(p);
-						SendTo(p, Wire.Frame(Packet.LeftChannel, null));
+						Send(p, Wire.Frame(Packet.LeftChannel, null));
 					}
 					break;
 				case Packet.ForwardRFC:
@@ -294,21 +178,21 @@ namespace TNet
 					int target = r.ReadInt32();
 					byte rfcId = r.ReadByte();
 					object[] args = Wire.ReadArgs(r); // checked, then passed on as received
-					Peer to = null;
+					Client to = null;
 					if (p.channel != null)
 					{
-						foreach (Peer q in p.channel.peers) if (q.id == target) to = q;
+						foreach (Client q in p.channel.peers) if (q.id == target) to = q;
 					}
 					if (to == null)
 					{
-						SendTo(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w)
+						Send(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w)
 						{
 							w.Write("RFC " + rfcId + ": player " + target + " is not in your channel");
 						}));
 						break;
 					}
 					int from = p.id;
-					SendTo(to, Wire.Frame(Packet.RFC, delegate (BinaryWriter w)
+					Send(to, Wire.Frame(Packet.RFC, delegate (BinaryWriter w)
 					{
 						w.Write(from);
 						w.Write(rfcId);
@@ -318,13 +202,13 @@ namespace TNet
 				}
 				default:
 				{
-					SendTo(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w) { w.Write("Unknown packet " + (int)type); }));
+					Send(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w) { w.Write("Unknown packet " + (int)type); }));
 					break;
 				}
 			}
 		}
 
-		private void Join(Peer p, int channelId, string password, int limit, bool persistent)
+		private void Join(Client p, int channelId, string password, int limit, bool persistent)
 		{
 			if (p.channel != null)
 			{
@@ -334,7 +218,7 @@ namespace TNet
 					return;
 				}
 				LeaveChannel(p);
-				SendTo(p, Wire.Frame(Packet.LeftChannel, null));
+				Send(p, Wire.Frame(Packet.LeftChannel, null));
 			}
 			Channel ch;
 			if (!channels.TryGetValue(channelId, out ch))
@@ -366,25 +250,25 @@ namespace TNet
 			int id = p.id;
 			string name = p.name;
 			byte[] joined = Wire.Frame(Packet.PlayerJoined, delegate (BinaryWriter w) { w.Write(id); w.Write(name); });
-			foreach (Peer q in ch.peers) if (q != p) SendTo(q, joined);
+			foreach (Client q in ch.peers) if (q != p) Send(q, joined);
 		}
 
-		private void SendJoinResult(Peer p, bool ok, string message, Channel ch)
+		private void SendJoinResult(Client p, bool ok, string message, Channel ch)
 		{
-			System.Collections.Generic.List<Peer> others = new System.Collections.Generic.List<Peer>();
-			if (ok && ch != null) foreach (Peer q in ch.peers) if (q != p) others.Add(q);
+			System.Collections.Generic.List<Client> others = new System.Collections.Generic.List<Client>();
+			if (ok && ch != null) foreach (Client q in ch.peers) if (q != p) others.Add(q);
 			int channelId = ch != null ? ch.id : 0;
-			SendTo(p, Wire.Frame(Packet.JoinResult, delegate (BinaryWriter w)
+			Send(p, Wire.Frame(Packet.JoinResult, delegate (BinaryWriter w)
 			{
 				w.Write(ok);
 				Wire.WriteNString(w, message);
 				w.Write(channelId);
 				w.Write(others.Count);
-				foreach (Peer q in others) { w.Write(q.id); w.Write(q.name); }
+				foreach (Client q in others) { w.Write(q.id); w.Write(q.name); }
 			}));
 		}
 
-		private void LeaveChannel(Peer p)
+		private void LeaveChannel(Client p)
 		{
 			Channel ch = p.channel;
 			if (ch == null) return;
@@ -393,27 +277,16 @@ namespace TNet
 			int id = p.id;
 			string name = p.name;
 			byte[] left = Wire.Frame(Packet.PlayerLeft, delegate (BinaryWriter w) { w.Write(id); w.Write(name); });
-			foreach (Peer q in ch.peers) SendTo(q, left);
+			foreach (Client q in ch.peers) Send(q, left);
 			if (ch.peers.Count == 0 && !ch.persistent) channels.Remove(ch.id);
 		}
 
 		/// <summary>A player whose connection ended: leaves its channel, then is forgotten.</summary>
-		private void Drop(Peer p)
+		private protected override void Drop(Peer p)
 		{
 			if (p.socket == null) return;
-			LeaveChannel(p);
+			LeaveChannel((Client)p);
 			Close(p);
-		}
-
-		private void Close(Peer p)
-		{
-			Socket s = p.socket;
-			if (s == null) return;
-			p.socket = null;
-			peers.Remove(p);
-			bySocket.Remove(s);
-			try { s.Shutdown(SocketShutdown.Both); } catch (Exception) { }
-			try { s.Close(); } catch (Exception) { }
 		}
 	}
 }

@@ -4,20 +4,16 @@
 // that asked for the list gets it again whenever it changes. One thread of its own (select loop).
 // Start it as a program with TcpLobbyServer.Run(port).
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
 namespace TNet
 {
-	public class TcpLobbyServer
+	public class TcpLobbyServer : TcpServer
 	{
-		private class Peer
+		private class Client : Peer
 		{
-			public Socket socket;
-			public readonly FrameBuffer input = new FrameBuffer();
 			public bool subscribed;
 			public string name;       // registered server name, null if not registered
 			public string address;
@@ -27,53 +23,8 @@ namespace TNet
 		/// <summary>Where the server reports registrations (null: silent).</summary>
 		internal Action<string> log;
 
-		private Socket listener;
-		private Thread thread;
-		private volatile bool stopRequested;
-		private volatile bool mActive;
-		private int mPort;
-		private readonly System.Collections.Generic.List<Peer> peers = new System.Collections.Generic.List<Peer>();
-		private readonly byte[] recvBuf = new byte[65536];
-
-		public bool isActive { get { return mActive; } }
-		public int port { get { return mPort; } }
-
 		/// <summary>Starts listening on 127.0.0.1:port; false if the port can't be bound.</summary>
-		public bool Start(int port)
-		{
-			Stop();
-			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			try
-			{
-				s.Bind(new IPEndPoint(IPAddress.Loopback, port));
-				s.Listen(16);
-			}
-			catch (SocketException e)
-			{
-				Log("unable to listen on TCP port " + port + ": " + e.Message);
-				s.Close();
-				return false;
-			}
-			listener = s;
-			mPort = ((IPEndPoint)s.LocalEndPoint).Port;
-			stopRequested = false;
-			mActive = true;
-			thread = new Thread(Run);
-			thread.IsBackground = true;
-			thread.Name = "TNet lobby server " + mPort;
-			thread.Start();
-			return true;
-		}
-
-		/// <summary>Stops the server and closes every connection.</summary>
-		public void Stop()
-		{
-			if (thread == null) return;
-			stopRequested = true;
-			if (Thread.CurrentThread != thread) thread.Join(3000);
-			thread = null;
-			mActive = false;
-		}
+		internal bool Start(int port) { return Start(port, "TNet lobby server "); }
 
 		/// <summary>Runs a lobby server on port until standard input ends (or a "quit" line), Ctrl+C or
 		/// the end of the process. Returns the exit code (1: the port can't be bound).</summary>
@@ -134,73 +85,21 @@ namespace TNet
 			return (name ?? "").Replace('\x1E', '|');
 		}
 
-		private void Run()
+		private protected override Peer NewPeer() { return new Client(); }
+
+		private protected override void ListenFailed(int port, SocketException e)
 		{
-			try
-			{
-				while (!stopRequested)
-				{
-					System.Collections.Generic.List<Socket> readable = new System.Collections.Generic.List<Socket>();
-					readable.Add(listener);
-					foreach (Peer p in peers) readable.Add(p.socket);
-					Socket.Select(readable, null, null, 50000);
-					foreach (Socket s in readable)
-					{
-						if (s == listener) Accept();
-						else
-						{
-							Peer p = peers.Find(delegate (Peer q) { return q.socket == s; });
-							if (p != null) Receive(p);
-						}
-					}
-				}
-			}
-			catch (Exception e)
-			{
-				Log("failed: " + e.Message);
-			}
-			try { listener.Close(); } catch (Exception) { }
-			foreach (Peer p in peers.ToArray()) Close(p);
-			peers.Clear();
-			mActive = false;
+			Log("unable to listen on TCP port " + port + ": " + e.Message);
 		}
 
-		private void Accept()
+		private protected override void Failed(Exception e)
 		{
-			Socket s;
-			try { s = listener.Accept(); }
-			catch (SocketException) { return; }
-			s.NoDelay = true;
-			Peer p = new Peer();
-			p.socket = s;
-			peers.Add(p);
+			Log("failed: " + e.Message);
 		}
 
-		private void Receive(Peer p)
+		private protected override void Handle(Peer peer, byte[] payload)
 		{
-			int n;
-			try { n = p.socket.Receive(recvBuf); }
-			catch (Exception) { n = 0; }
-			if (n <= 0)
-			{
-				Drop(p);
-				return;
-			}
-			p.input.Append(recvBuf, n);
-			try
-			{
-				byte[] payload;
-				while (p.socket != null && (payload = p.input.Next()) != null) Handle(p, payload);
-			}
-			catch (Exception e)
-			{
-				if (e is EndOfStreamException || e is InvalidDataException || e is IOException) Drop(p);
-				else throw;
-			}
-		}
-
-		private void Handle(Peer p, byte[] payload)
-		{
+			Client p = (Client)peer;
 			Packet type;
 			BinaryReader r = Wire.Open(payload, out type);
 			switch (type)
@@ -228,7 +127,7 @@ namespace TNet
 			}
 		}
 
-		private void Unregister(Peer p)
+		private void Unregister(Client p)
 		{
 			if (p.name == null) return;
 			Log("unregistered \"" + Printable(p.name) + "\" at " + p.address + ":" + p.port);
@@ -238,11 +137,12 @@ namespace TNet
 
 		private byte[] ListFrame()
 		{
-			System.Collections.Generic.List<Peer> servers = peers.FindAll(delegate (Peer q) { return q.name != null && q.socket != null; });
+			System.Collections.Generic.List<Client> servers = new System.Collections.Generic.List<Client>();
+			foreach (Client q in peers) if (q.name != null && q.socket != null) servers.Add(q);
 			return Wire.Frame(Packet.ServerList, delegate (BinaryWriter w)
 			{
 				w.Write(servers.Count);
-				foreach (Peer q in servers)
+				foreach (Client q in servers)
 				{
 					w.Write(q.name);
 					w.Write(q.address);
@@ -256,7 +156,7 @@ namespace TNet
 		private void ListChanged()
 		{
 			byte[] frame = null;
-			foreach (Peer q in peers.ToArray())
+			foreach (Client q in peers.ToArray())
 			{
 				if (!q.subscribed || q.socket == null) continue;
 				if (frame == null) frame = ListFrame();
@@ -264,30 +164,14 @@ namespace TNet
 			}
 		}
 
-		private void Send(Peer p, byte[] frame)
+		private protected override void Drop(Peer peer)
 		{
-			if (p.socket == null) return;
-			try { Wire.SendAll(p.socket, frame); }
-			catch (Exception) { }
-		}
-
-		private void Drop(Peer p)
-		{
+			Client p = (Client)peer;
 			bool wasRegistered = p.name != null;
 			if (wasRegistered) Log("lost \"" + Printable(p.name) + "\" at " + p.address + ":" + p.port);
 			p.name = null;
 			Close(p);
 			if (wasRegistered) ListChanged();
-		}
-
-		private void Close(Peer p)
-		{
-			Socket s = p.socket;
-			if (s == null) return;
-			p.socket = null;
-			peers.Remove(p);
-			try { s.Shutdown(SocketShutdown.Both); } catch (Exception) { }
-			try { s.Close(); } catch (Exception) { }
 		}
 	}
 }

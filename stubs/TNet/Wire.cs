@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace TNet
 {
@@ -162,6 +163,23 @@ namespace TNet
 				if (n <= 0) throw new SocketException((int)SocketError.ConnectionReset);
 				sent += n;
 			}
+		}
+
+		/// <summary>Shuts a socket down both ways and closes it, ignoring errors.</summary>
+		public static void Close(Socket s)
+		{
+			try { s.Shutdown(SocketShutdown.Both); } catch (Exception) { }
+			try { s.Close(); } catch (Exception) { }
+		}
+
+		/// <summary>Starts a named background thread.</summary>
+		public static Thread StartThread(string name, ThreadStart run)
+		{
+			Thread t = new Thread(run);
+			t.IsBackground = true;
+			t.Name = name;
+			t.Start();
+			return t;
 		}
 
 		/// <summary>Connects a new TCP socket with a time limit; throws SocketException on failure.</summary>

@@ -8,33 +8,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public abstract class UnityEventBase
-    {
-        /// <summary>Listeners wired in a scene file; this stand-in has none.</summary>
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-    }
-
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call)
         {
             if (call != null) calls.Add(call);
-        }
-
-        /// <summary>Removes every registration of this delegate.</summary>
-        public void RemoveListener(UnityAction call)
-        {
-            calls.RemoveAll(c => c == call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
         }
 
         public void Invoke()
@@ -47,23 +27,13 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call)
         {
             if (call != null) calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            calls.RemoveAll(c => c == call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
         }
 
         public void Invoke(T0 arg0)

@@ -9,13 +9,8 @@ namespace UnityEngine
     {
         private int m_Samples;
         private int m_Frequency = 44100;
-        private int m_Channels = 1;
 
         public float length { get { return m_Frequency <= 0 ? 0f : (float)m_Samples / m_Frequency; } }
-        public int samples { get { return m_Samples; } }
-        public int frequency { get { return m_Frequency; } }
-        public int channels { get { return m_Channels; } }
-        public bool isReadyToPlay { get { return true; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -23,16 +18,9 @@ namespace UnityEngine
             AudioClip clip = new AudioClip();
             clip.name = name;
             clip.m_Samples = lengthSamples;
-            clip.m_Channels = channels;
             clip.m_Frequency = frequency;
             return clip;
         }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream);
-        }
-
     }
 
     public class AudioSource : Behaviour
@@ -43,29 +31,22 @@ namespace UnityEngine
         private bool m_Loop;
         private bool m_Mute;
         private bool m_PlayOnAwake = true;
-        private float m_SpatialBlend;
-        private float m_Priority = 128;
 
         [NonSerialized] private bool playing;
-        [NonSerialized] private bool paused;
         [NonSerialized] private float startedAt;     // Time.time when the current play (re)started at clip position 0
-        [NonSerialized] private float pausedAt;
 
-        public AudioClip clip { get { return m_Clip; } set { if (!ReferenceEquals(m_Clip, value)) { m_Clip = value; playing = false; paused = false; } } }
+        public AudioClip clip { get { return m_Clip; } set { if (!ReferenceEquals(m_Clip, value)) { m_Clip = value; playing = false; } } }
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public bool mute { get { return m_Mute; } set { m_Mute = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = value; } }
-        public float priority { get { return m_Priority; } set { m_Priority = value; } }
-        public bool ignoreListenerVolume { get; set; }
 
         private float Speed { get { return Math.Abs(m_Pitch) < 1e-6f ? 1e-6f : Math.Abs(m_Pitch); } }
 
         private float Elapsed
         {
-            get { return ((paused ? pausedAt : Time.time) - startedAt) * Speed; }
+            get { return (Time.time - startedAt) * Speed; }
         }
 
         /// <summary>True from Play until Stop, or until a non-looping clip has run its length.</summary>
@@ -73,7 +54,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!playing || paused || !Object.IsAlive(m_Clip) || !isActiveAndEnabled) return false;
+                if (!playing || !Object.IsAlive(m_Clip) || !isActiveAndEnabled) return false;
                 if (m_Loop) return true;
                 if (Elapsed >= m_Clip.length) { playing = false; return false; }
                 return true;
@@ -89,11 +70,7 @@ namespace UnityEngine
                 float e = Elapsed;
                 return m_Loop ? e % m_Clip.length : Math.Min(e, m_Clip.length);
             }
-            set
-            {
-                float now = paused ? pausedAt : Time.time;
-                startedAt = now - value / Speed;
-            }
+            set { startedAt = Time.time - value / Speed; }
         }
 
         public void Play()
@@ -104,31 +81,14 @@ namespace UnityEngine
                 return;
             }
             playing = m_Clip != null;
-            paused = false;
             startedAt = Time.time;
         }
 
         public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); startedAt = Time.time + delay; }
 
         public void Stop()
         {
             playing = false;
-            paused = false;
-        }
-
-        public void Pause()
-        {
-            if (!playing || paused) return;
-            paused = true;
-            pausedAt = Time.time;
-        }
-
-        public void UnPause()
-        {
-            if (!paused) return;
-            paused = false;
-            startedAt += Time.time - pausedAt;
         }
 
         internal override void EngineOnEnable()
@@ -139,7 +99,6 @@ namespace UnityEngine
         internal override void EngineOnDisable()
         {
             playing = false;
-            paused = false;
         }
     }
 

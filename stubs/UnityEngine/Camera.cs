@@ -5,22 +5,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         private float m_FieldOfView = 60f;
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; }
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool hdr { get; set; }
 
         public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
         public int pixelWidth { get { return Screen.width; } }
@@ -40,19 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras
-        {
-            get
-            {
-                System.Collections.Generic.List<Camera> list = new System.Collections.Generic.List<Camera>();
-                foreach (Object o in EngineCore.FindLive(typeof(Camera)))
-                {
-                    if (((Camera)o).enabled) list.Add((Camera)o);
-                }
-                return list.ToArray();
-            }
-        }
-
         private float TanHalfFov { get { return (float)Math.Tan(m_FieldOfView * 0.5f * Math.PI / 180.0); } }
 
         /// <summary>A ray from the near plane through a viewport point (0..1 each way, origin bottom-left).</summary>
@@ -60,11 +36,6 @@ namespace UnityEngine
         {
             Transform tr = transform;
             float nx = viewport.x * 2f - 1f, ny = viewport.y * 2f - 1f;
-            if (orthographic)
-            {
-                Vector3 offset = new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, nearClipPlane);
-                return new Ray(tr.TransformPoint(offset), tr.forward);
-            }
             Vector3 local = new Vector3(nx * TanHalfFov * aspect, ny * TanHalfFov, 1f);
             Vector3 dir = tr.TransformDirection(local).normalized;
             Vector3 origin = tr.TransformPoint(local * nearClipPlane);
@@ -81,10 +52,6 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = transform.InverseTransformPoint(position);
-            if (orthographic)
-            {
-                return new Vector3((local.x / (orthographicSize * aspect) + 1f) * 0.5f, (local.y / orthographicSize + 1f) * 0.5f, local.z);
-            }
             float z = local.z;
             float w = Math.Abs(z) < 1e-7f ? 1e-7f : z;
             float x = local.x / (w * TanHalfFov * aspect);
@@ -105,21 +72,6 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
-        /// <summary>The world point at a viewport point and distance z in front of the camera.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float nx = position.x * 2f - 1f, ny = position.y * 2f - 1f;
-            Vector3 local = orthographic
-                ? new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, position.z)
-                : new Vector3(nx * TanHalfFov * aspect * position.z, ny * TanHalfFov * position.z, position.z);
-            return transform.TransformPoint(local);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
     }
 }

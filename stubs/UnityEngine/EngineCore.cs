@@ -94,24 +94,6 @@ namespace UnityEngine
             if (m != null) Call(mb, m, new object[] { arg });
         }
 
-        /// <summary>SendMessage: a method with no parameter, or one taking the value.</summary>
-        internal static bool SendUserMessage(MonoBehaviour mb, string name, object value)
-        {
-            MethodInfo m = FindMethod(mb.GetType(), name, 1);
-            if (m != null)
-            {
-                Call(mb, m, new object[] { value });
-                return true;
-            }
-            m = FindMethod(mb.GetType(), name, 0);
-            if (m != null)
-            {
-                Call(mb, m, null);
-                return true;
-            }
-            return false;
-        }
-
         private static void Call(object target, MethodInfo m, object[] args)
         {
             try
@@ -311,15 +293,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour target, string method)
         {
             invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            foreach (PendingInvoke i in invokes)
-            {
-                if (ReferenceEquals(i.target, target) && (method == null || i.method == method)) return true;
-            }
-            return false;
         }
 
         private static void RunDueInvokes()

@@ -2,7 +2,6 @@
 // program uses to be the engine: register scenes, run frames, feed input and focus, reset, and
 // choose where data and player preferences live.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -67,12 +66,6 @@ namespace UnityEngine
         {
             EngineCore.BroadcastToActive("OnApplicationFocus", focus);
             EngineCore.BroadcastToActive("OnApplicationPause", !focus);
-        }
-
-        /// <summary>Every live GameObject, roots and children, active or not, in creation order.</summary>
-        public static IEnumerable<GameObject> AllObjects()
-        {
-            return new List<GameObject>(EngineCore.LiveObjectsInOrder());
         }
     }
 }

@@ -1,13 +1,10 @@
 // Stand-in for the engine (Unity): GameObject — name, tag, layer, activation, its component list
-// (AddComponent / GetComponent family), Find by name or path, SendMessage.
+// (AddComponent / GetComponent family), Find by name or path.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -19,10 +16,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, bool register)
         {
@@ -54,19 +47,9 @@ namespace UnityEngine
                 return p == null || p.gameObject.activeInHierarchy;
             }
         }
-        [Obsolete("use activeSelf / activeInHierarchy / SetActive")]
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-        public bool isStatic { get; set; }
 
-        // Old (4.x) shortcut properties.
+        // Old (4.x) shortcut property.
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public Animator animator { get { return GetComponent<Animator>(); } }
-        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public void SetActive(bool value)
         {
@@ -116,13 +99,6 @@ namespace UnityEngine
                 ReplaceTransform(t);
                 return t;
             }
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (r != null && GetComponent(r) == null && !r.IsAbstract) AddComponent(r);
-                }
-            }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             AttachComponent(c);
             if (activeInHierarchy) EngineCore.Refresh(this);
@@ -139,14 +115,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (!c.isDestroyed && c.GetType().Name == type) return c;
-            }
-            return null;
-        }
 
         public T[] GetComponents<T>() { return EngineCore.Cast<T>(GetComponents(typeof(T))); }
         public Component[] GetComponents(Type type)
@@ -159,9 +127,7 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+        public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return null;
@@ -176,7 +142,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return EngineCore.Cast<T>(GetComponentsInChildren(typeof(T), includeInactive));
@@ -193,50 +158,6 @@ namespace UnityEngine
             list.AddRange(GetComponents(type));
             Transform t = transform;
             for (int i = 0; i < t.childCount; i++) t.GetChild(i).gameObject.CollectInChildren(type, includeInactive, list);
-        }
-
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-
-        // ---------------- messages ----------------
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            if (activeInHierarchy)
-            {
-                foreach (Component c in components.ToArray())
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if (mb == null || mb.isDestroyed) continue;
-                    if (EngineCore.SendUserMessage(mb, methodName, value)) received = true;
-                }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-            Transform t = transform;
-            for (int i = 0; i < t.childCount; i++) t.GetChild(i).gameObject.BroadcastMessage(methodName, value, options);
         }
 
         // ---------------- finding ----------------
@@ -260,25 +181,6 @@ namespace UnityEngine
                 if (ok) return go;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in EngineCore.LiveObjectsInOrder())
-            {
-                if (go.activeInHierarchy && go.tagName == tag) return go;
-            }
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in EngineCore.LiveObjectsInOrder())
-            {
-                if (go.activeInHierarchy && go.tagName == tag) list.Add(go);
-            }
-            return list.ToArray();
         }
     }
 }

@@ -1,15 +1,13 @@
 // Stand-in for the engine (Unity): Quaternion, rotations with real math. Engine conventions:
 // left-handed axes (+x right, +y up, +z forward), angles in degrees, Euler(x, y, z) rotates about
 // Z first, then X, then Y (q = qY * qX * qZ), eulerAngles reads back angles in 0..360. A positive
-// angle about +y turns +z toward +x. == is the engine's approximate test (dot above 0.999999).
+// angle about +y turns +z toward +x.
 using System;
 
 namespace UnityEngine
 {
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 1e-6f;
-
         public float x;
         public float y;
         public float z;
@@ -24,52 +22,6 @@ namespace UnityEngine
         }
 
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        // ---- construction ----
-
-        /// <summary>Rotation of angle degrees about axis (turning by the left-hand rule).</summary>
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            double len = Math.Sqrt((double)axis.x * axis.x + (double)axis.y * axis.y + (double)axis.z * axis.z);
-            if (len < 1e-9) return identity;
-            double half = angle * Math.PI / 360.0;
-            double s = Math.Sin(half) / len;
-            return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)Math.Cos(half));
-        }
 
         public static Quaternion Euler(float x, float y, float z)
         {
@@ -97,11 +49,6 @@ namespace UnityEngine
         {
             get { return ToEuler(this); }
             set { this = Euler(value); }
-        }
-
-        public void SetEulerAngles(Vector3 euler)
-        {
-            this = Euler(euler);
         }
 
         public static Quaternion LookRotation(Vector3 forward)
@@ -143,16 +90,6 @@ namespace UnityEngine
                               rz, upz, fz);
         }
 
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
         /// <summary>The shortest rotation that turns direction fromDirection onto toDirection.</summary>
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -176,21 +113,6 @@ namespace UnityEngine
             double qw = 1.0 + d;
             double ql = Math.Sqrt(cx * cx + cy * cy + cz * cz + qw * qw);
             return new Quaternion((float)(cx / ql), (float)(cy / ql), (float)(cz / ql), (float)(qw / ql));
-        }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            double s = Math.Sqrt(1.0 - Math.Min(1.0, (double)q.w * q.w));
-            angle = (float)(2.0 * Math.Acos(Math.Min(1.0, (double)q.w)) * 180.0 / Math.PI);
-            if (s < 1e-6) axis = Vector3.right;
-            else axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
         }
 
         // ---- operations ----
@@ -217,9 +139,6 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 1f - kEpsilon; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
         public static float Dot(Quaternion a, Quaternion b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
@@ -237,21 +156,6 @@ namespace UnityEngine
             float m = MathF.Sqrt(Dot(q, q));
             if (m < 1e-12f) return identity;
             return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        /// <summary>Angle in degrees (0..180) of the rotation that turns a into b.</summary>
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            double d = Math.Abs((double)Dot(a, b));
-            if (d > 1.0 - 1e-6) return 0f;
-            return (float)(2.0 * Math.Acos(d) * 180.0 / Math.PI);
         }
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
@@ -287,29 +191,6 @@ namespace UnityEngine
                 (float)(wa * a.x + wb * b.x), (float)(wa * a.y + wb * b.y),
                 (float)(wa * a.z + wb * b.z), (float)(wa * a.w + wb * b.w));
             return Normalize(r);
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        /// <summary>Component-wise blend (along the shorter arc), normalised afterwards.</summary>
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            Quaternion r = new Quaternion(
-                a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t,
-                a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-            return Normalize(r);
-        }
-
-        /// <summary>Turns from toward to by at most maxDegreesDelta degrees.</summary>
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         // ---- helpers ----

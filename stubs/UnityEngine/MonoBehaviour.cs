@@ -1,8 +1,6 @@
 // Stand-in for the engine (Unity): MonoBehaviour — the base of scripts; message methods (Awake,
 // Start, Update, ...) are found by name by the engine core; Invoke / InvokeRepeating /
-// CancelInvoke / IsInvoking call methods by name; print.
-using System;
-
+// CancelInvoke call methods by name.
 namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
@@ -17,13 +15,6 @@ namespace UnityEngine
             EngineCore.AddInvoke(this, methodName, time, repeatRate);
         }
 
-        public void CancelInvoke() { EngineCore.CancelInvokes(this, null); }
         public void CancelInvoke(string methodName) { EngineCore.CancelInvokes(this, methodName ?? ""); }
-        public bool IsInvoking() { return EngineCore.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return EngineCore.IsInvoking(this, methodName ?? ""); }
-
-        public static void print(object message) { Debug.Log(message); }
-
-        public bool useGUILayout { get; set; }
     }
 }

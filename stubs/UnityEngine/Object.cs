@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -29,7 +29,6 @@ namespace UnityEngine
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other)
         {
@@ -48,7 +47,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return IsAlive(o); }
 
         // ---------------- destruction ----------------
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
@@ -57,8 +55,6 @@ namespace UnityEngine
             if (!IsAlive(obj)) return;
             EngineCore.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) EngineCore.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -82,10 +78,6 @@ namespace UnityEngine
             List<T> list = new List<T>();
             foreach (Object o in EngineCore.FindLive(typeof(T))) list.Add((T)o);
             return list.ToArray();
-        }
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(EngineCore.FindLive(type)).ToArray();
         }
 
         // ---------------- instantiation ----------------

@@ -1,6 +1,6 @@
-// Stand-in for the engine (Unity): Physics raycasts against sphere and box colliders on active
-// objects, by layer mask; Collider types, Rigidbody (state only), RaycastHit and LayerMask with
-// fixed layer numbers for the project's named layers.
+// Stand-in for the engine (Unity): Physics raycasts against sphere colliders on active objects, by
+// layer mask; Collider types, RaycastHit and LayerMask with fixed layer numbers for the project's
+// named layers.
 using System;
 using System.Collections.Generic;
 
@@ -34,58 +34,24 @@ namespace UnityEngine
             return -1;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32) return "";
-            return layerNames[layer] ?? "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) m |= 1 << l;
-            }
-            return m;
-        }
-
         public override string ToString() { return mask.ToString(); }
     }
 
     public struct RaycastHit
     {
-        internal Vector3 m_Point;
         internal Vector3 m_Normal;
         internal float m_Distance;
         internal Collider m_Collider;
 
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
         public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider == null ? null : m_Collider.transform; } }
-        public Rigidbody rigidbody { get { return m_Collider == null ? null : m_Collider.attachedRigidbody; } }
-        public int triangleIndex { get { return -1; } }
-    }
-
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
     }
 
     public class Collider : Component
     {
         private bool colliderEnabled = true;
         public bool enabled { get { return colliderEnabled; } set { colliderEnabled = value; } }
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
         /// <summary>The distance along the (normalised) ray to the first entry into the shape, or false.</summary>
         internal virtual bool Intersect(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
@@ -93,20 +59,6 @@ namespace UnityEngine
             distance = 0f;
             normal = Vector3.zero;
             return false;
-        }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = new RaycastHit();
-            float d;
-            Vector3 n;
-            Vector3 dir = ray.direction.normalized;
-            if (!Intersect(ray.origin, dir, out d, out n) || d > maxDistance) return false;
-            hitInfo.m_Distance = d;
-            hitInfo.m_Point = ray.origin + dir * d;
-            hitInfo.m_Normal = n;
-            hitInfo.m_Collider = this;
-            return true;
         }
     }
 
@@ -136,72 +88,14 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
-    {
-        private Vector3 m_Center = Vector3.zero;
-        private Vector3 m_Size = Vector3.one;
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-
-        internal override bool Intersect(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
-        {
-            distance = 0f;
-            normal = Vector3.zero;
-            Transform tr = transform;
-            Vector3 o = tr.InverseTransformPoint(origin) - m_Center;
-            Vector3 d = tr.InverseTransformDirection(dir);
-            Vector3 half = m_Size * 0.5f;
-            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            int axisNear = -1;
-            float signNear = 0f;
-            for (int axis = 0; axis < 3; axis++)
-            {
-                float oa = Axis(o, axis), da = Axis(d, axis), h = Math.Abs(Axis(half, axis));
-                if (Math.Abs(da) < 1e-9f)
-                {
-                    if (oa < -h || oa > h) return false;
-                    continue;
-                }
-                float t1 = (-h - oa) / da, t2 = (h - oa) / da;
-                float s = -1f;
-                if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; s = 1f; }
-                if (t1 > tNear) { tNear = t1; axisNear = axis; signNear = s; }
-                if (t2 < tFar) tFar = t2;
-                if (tNear > tFar) return false;
-            }
-            if (axisNear < 0 || tNear < 0f) return false;  // starts inside (or behind): no hit
-            Vector3 ln = new Vector3(axisNear == 0 ? signNear : 0f, axisNear == 1 ? signNear : 0f, axisNear == 2 ? signNear : 0f);
-            distance = tNear;
-            normal = tr.TransformDirection(ln);
-            return true;
-        }
-
-        private static float Axis(Vector3 v, int axis) { return axis == 0 ? v.x : axis == 1 ? v.y : v.z; }
-    }
-
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(origin, direction, out hit, maxDistance, layerMask);
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -246,7 +140,6 @@ namespace UnityEngine
                 if (!c.Intersect(origin, dir, out d, out n) || d > maxDistance) continue;
                 RaycastHit h = new RaycastHit();
                 h.m_Distance = d;
-                h.m_Point = origin + dir * d;
                 h.m_Normal = n;
                 h.m_Collider = c;
                 hits.Add(h);

@@ -8,11 +8,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public static class PlayerPrefs
     {
         private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -115,23 +110,8 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Put(key, value); }
         public static void SetFloat(string key, float value) { Put(key, value); }
-        public static void SetString(string key, string value) { Put(key, value ?? ""); }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { int v; return TryGet(key, out v) ? v : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { float v; return TryGet(key, out v) ? v : defaultValue; }
-        public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { string v; return TryGet(key, out v) ? v : defaultValue; }
-
-        public static bool HasKey(string key)
-        {
-            lock (gate)
-            {
-                Ensure();
-                return key != null && values.ContainsKey(key);
-            }
-        }
 
         public static void DeleteKey(string key)
         {
@@ -139,15 +119,6 @@ namespace UnityEngine
             {
                 Ensure();
                 if (key != null) values.Remove(key);
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Ensure();
-                values.Clear();
             }
         }
 

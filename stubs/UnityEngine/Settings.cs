@@ -16,11 +16,10 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0 }
 
     public static class Cursor
     {
-        public static bool visible { get { return Screen.showCursor; } set { Screen.showCursor = value; } }
         public static CursorLockMode lockState { get; set; }
     }
 
@@ -34,7 +33,6 @@ namespace UnityEngine
         public static bool showCursor { get; set; } = true;
         public static bool lockCursor { get; set; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static float dpi { get { return 96f; } }
 
         /// <summary>The resolutions the display offers, smallest first.</summary>
         public static Resolution[] resolutions
@@ -50,11 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             if (width > 0 && height > 0)
@@ -63,11 +56,6 @@ namespace UnityEngine
                 Screen.height = height;
             }
             fullScreen = fullscreen;
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
         }
 
         internal static void Reset()
@@ -90,14 +78,11 @@ namespace UnityEngine
 
         public static string[] names { get { return (string[])levelNames.Clone(); } }
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             if (index < 0 || index >= levelNames.Length) return;
             level = index;
         }
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(level + 1, applyExpensiveChanges); }
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(level - 1, applyExpensiveChanges); }
         public static int antiAliasing { get; set; }
         public static int vSyncCount { get; set; } = 1;
 

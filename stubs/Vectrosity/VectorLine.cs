@@ -5,9 +5,9 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-    public enum LineType { Continuous, Discrete, Points }
+    public enum LineType { Continuous }
 
-    public enum Joins { Fill, Weld, None }
+    public enum Joins { None }
 
     public class VectorLine
     {
@@ -25,9 +25,6 @@ namespace Vectrosity
         public bool drawn { get; private set; }
         /// <summary>True after Draw3DAuto (the library redraws such a line every frame).</summary>
         public bool autoDraw { get; private set; }
-
-        /// <summary>Whether the line shows anything: drawn and with at least one point.</summary>
-        public bool visible { get { return drawn && points3.Count > 0; } }
 
         public VectorLine(string name, Vector3[] points, Material material, float width, LineType lineType, Joins joins)
         {
