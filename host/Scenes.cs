@@ -367,16 +367,12 @@ namespace Host
 			return go;
 		}
 
-		static void Arm(GameObject unit, Weapon weapon)
+		// Gives the unit a "Weapon" child carrying the weapon, set up by set.
+		static void Arm<T>(GameObject unit, Action<T> set) where T : Weapon
 		{
-			GameObject w = weapon.gameObject;
-			w.name = "Weapon";
+			GameObject w = new GameObject("Weapon");
 			w.transform.SetParent(unit.transform, false);
-		}
-
-		static T WeaponFab<T>() where T : Weapon
-		{
-			return Fab("Weapon").AddComponent<T>();
+			set(w.AddComponent<T>());
 		}
 
 		static void BuildMap(bool tutorial)
@@ -463,36 +459,12 @@ namespace Host
 				units[5] = UnitFab(colour + "Artillery", Unit.UnitType.Unit, 5, 4, 1, 3, 2, 3, 2, false);
 				units[6] = UnitFab(colour + "Carrier", Unit.UnitType.Unit, 4, 5, 4, 1, 1, 1, 1, true);
 
-				Weapon_Tatata tatata = WeaponFab<Weapon_Tatata>();
-				tatata.weaponFXFab = tatataFlash;
-				tatata.hitFXFab = hitFab;
-				tatata.localStartPos = new Vector3(0f, 0.2f, 0.2f);
-				Arm(units[1], tatata);
-				Weapon_Canon canon = WeaponFab<Weapon_Canon>();
-				canon.weaponFXFab = canonFlash;
-				canon.hitFXFab = hitFab;
-				canon.localStartPos = new Vector3(0f, 0.25f, 0.3f);
-				Arm(units[2], canon);
-				Weapon_Missile missile = WeaponFab<Weapon_Missile>();
-				missile.missileFXFab = missileFab;
-				missile.hitFXFab = hitFab;
-				missile.localStartPos = new Vector3(0f, 0.3f, 0.1f);
-				Arm(units[3], missile);
-				Weapon_TwinMissile twin = WeaponFab<Weapon_TwinMissile>();
-				twin.missileFXFab = missileFab;
-				twin.hitFXFab = hitFab;
-				twin.localStartPos = new[] { new Vector3(-0.1f, 0.3f, 0.1f), new Vector3(0.1f, 0.3f, 0.1f) };
-				Arm(units[4], twin);
-				Weapon_Tweeters tweeters = WeaponFab<Weapon_Tweeters>();
-				tweeters.missileFXFab = missileFab;
-				tweeters.hitFXFab = hitFab;
-				tweeters.localStartPos = new[] { new Vector3(-0.15f, 0.3f, 0f), new Vector3(0f, 0.35f, 0f), new Vector3(0.15f, 0.3f, 0f) };
-				Arm(units[5], tweeters);
-				Weapon_Canon carrierGun = WeaponFab<Weapon_Canon>();
-				carrierGun.weaponFXFab = canonFlash;
-				carrierGun.hitFXFab = hitFab;
-				carrierGun.localStartPos = new Vector3(0f, 0.4f, 0.2f);
-				Arm(units[6], carrierGun);
+				Arm<Weapon_Tatata>(units[1], w => { w.weaponFXFab = tatataFlash; w.hitFXFab = hitFab; w.localStartPos = new Vector3(0f, 0.2f, 0.2f); });
+				Arm<Weapon_Canon>(units[2], w => { w.weaponFXFab = canonFlash; w.hitFXFab = hitFab; w.localStartPos = new Vector3(0f, 0.25f, 0.3f); });
+				Arm<Weapon_Missile>(units[3], w => { w.missileFXFab = missileFab; w.hitFXFab = hitFab; w.localStartPos = new Vector3(0f, 0.3f, 0.1f); });
+				Arm<Weapon_TwinMissile>(units[4], w => { w.missileFXFab = missileFab; w.hitFXFab = hitFab; w.localStartPos = new[] { new Vector3(-0.1f, 0.3f, 0.1f), new Vector3(0.1f, 0.3f, 0.1f) }; });
+				Arm<Weapon_Tweeters>(units[5], w => { w.missileFXFab = missileFab; w.hitFXFab = hitFab; w.localStartPos = new[] { new Vector3(-0.15f, 0.3f, 0f), new Vector3(0f, 0.35f, 0f), new Vector3(0.15f, 0.3f, 0f) }; });
+				Arm<Weapon_Canon>(units[6], w => { w.weaponFXFab = canonFlash; w.hitFXFab = hitFab; w.localStartPos = new Vector3(0f, 0.4f, 0.2f); });
 			}
 			map.blueUnitFabs = session.blueUnitFabs;
 			map.redUnitFabs = session.redUnitFabs;

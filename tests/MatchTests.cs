@@ -13,16 +13,11 @@ namespace Tests
 {
 	public class MatchTests
 	{
-		// Runs the lines, failing on any error the console reports; returns the screen, unit names
-		// without their idents (the ident count runs on from match to match).
+		// Runs the lines; returns the screen, unit names without their idents (the ident count
+		// runs on from match to match).
 		static string Play(TestGame game, params string[] lines)
 		{
-			foreach (string line in lines)
-			{
-				game.Console.Execute(line);
-			}
-			Assert.DoesNotContain("error:", game.Output.ToString());
-			return Regex.Replace(game.Run(), @"\(\) \d+", "()");
+			return Regex.Replace(game.Run(lines), @"\(\) \d+", "()");
 		}
 
 		static string Start(TestGame game, string mode)

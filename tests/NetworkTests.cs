@@ -203,8 +203,7 @@ namespace Tests
 			game.Run(Create("Internet", "Net Match", string.Empty));
 			Until(game, "Contacting Lobby Server ...");
 			Assert.Contains("Error while trying to contact Lobby Server\"", game.Run("wait 10.5"));
-			game.Run("click Message/Button_1");
-			game.Run(Join("Internet"));
+			game.Run("click Message/Button_1", "click Lobby/PlayMenu/Internet", "click Message/Button_2");
 			Assert.Contains("No matches found.", game.Run("wait 10.5"));
 		}
 

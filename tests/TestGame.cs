@@ -28,7 +28,8 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Carries out the lines, then returns what `show` prints.
+		/// Carries out the lines, failing on any error the console reports, then returns what
+		/// `show` prints.
 		/// </summary>
 		public string Run(params string[] lines)
 		{
@@ -36,6 +37,7 @@ namespace Tests
 			{
 				Console.Execute(line);
 			}
+			Assert.DoesNotContain("error:", Output.ToString());
 			Output.GetStringBuilder().Clear();
 			Console.Show();
 			return Output.ToString();
