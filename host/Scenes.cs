@@ -357,7 +357,7 @@ namespace Host
 			u.attackHeightVariance = heightVariance;
 			u.isCarrier = carrier;
 			SphereCollider c = go.AddComponent<SphereCollider>();
-			c.center = new Vector3(0f, carrier ? 0.45f : 0.2f, 0f);
+			c.center = new Vector3(0f, carrier ? 0.35f : 0.2f, 0f);
 			c.radius = carrier ? 0.3f : 0.25f;
 			go.AddComponent<Highlighter>();
 			if (carrier)
