@@ -3,7 +3,6 @@
  * type, tile, hover, key, hold, axis, wait, focus, quit). `show` prints the screen as text.
  */
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
 
