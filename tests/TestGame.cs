@@ -18,10 +18,18 @@ namespace Tests
 		public readonly HostConsole Console;
 		public readonly string Folder;
 
+		// Every game's folder lies in one, removed when the test run ends.
+		static readonly string Root = Directory.CreateTempSubdirectory("battlemass").FullName;
+
+		static TestGame()
+		{
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
+		}
+
 		public TestGame(int seed = 1, string folder = null)
 		{
 			EngineHost.Reset();
-			Folder = folder ?? Directory.CreateTempSubdirectory("battlemass").FullName;
+			Folder = folder ?? Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
 			EngineHost.PrefsPath = Path.Combine(Folder, "prefs.txt");
 			UnityEngine.Random.InitState(seed);
 			Console = new HostConsole(Output, false);
