@@ -14,8 +14,6 @@ namespace Battlemass
 		private float baseIntensity;
 		private float timeLeft;
 
-		public bool IsPlaying { get { return timeLeft > 0f; } }
-
 		protected void Awake() {
 			Init();
 			if(lightComp != null && timeLeft <= 0f) {

@@ -13,8 +13,6 @@ namespace Battlemass
 		private int flashesLeft;
 		private float timer;
 
-		public bool IsPlaying { get { return flashesLeft > 0; } }
-
 		protected void Awake() {
 			rend = GetComponent<Renderer>();
 			if(rend != null && flashesLeft == 0) {

@@ -10,24 +10,24 @@ namespace Battlemass
 
 		private Quaternion restRotation;
 
-		public bool IsPlaying { get; private set; }
+		private bool playing;
 
 		public void Play() {
-			if(!IsPlaying) {
+			if(!playing) {
 				restRotation = transform.localRotation;
-				IsPlaying = true;
+				playing = true;
 			}
 		}
 
 		public void Stop() {
-			if(IsPlaying) {
+			if(playing) {
 				transform.localRotation = restRotation;
-				IsPlaying = false;
+				playing = false;
 			}
 		}
 
 		protected void Update() {
-			if(IsPlaying) {
+			if(playing) {
 				transform.Rotate(0, 0, degreesPerSecond * Time.deltaTime);
 			}
 		}
