@@ -132,31 +132,27 @@ namespace UnityEngine
                         c.EngineOnEnable();
                         Send(c, "OnEnable");
                     }
-                    else if (!c.isDestroyed && c.enabledNotified && !c.IsEnabledForLifecycle)
-                    {
-                        c.enabledNotified = false;
-                        c.EngineOnDisable();
-                        Send(c, "OnDisable");
-                    }
+                    else if (!c.IsEnabledForLifecycle) NotifyDisable(c);
                 }
             }
             else
             {
-                foreach (Component c in go.components.ToArray())
-                {
-                    if (!c.isDestroyed && c.enabledNotified)
-                    {
-                        c.enabledNotified = false;
-                        c.EngineOnDisable();
-                        Send(c, "OnDisable");
-                    }
-                }
+                foreach (Component c in go.components.ToArray()) NotifyDisable(c);
             }
             if (!recursive || go.isDestroyed) return;
             Transform t = go.transform;
             Transform[] kids = new Transform[t.childCount];
             for (int i = 0; i < kids.Length; i++) kids[i] = t.GetChild(i);
             foreach (Transform k in kids) Refresh(k.gameObject, true);
+        }
+
+        /// <summary>OnDisable for a live component that was told it is enabled.</summary>
+        private static void NotifyDisable(Component c)
+        {
+            if (c.isDestroyed || !c.enabledNotified) return;
+            c.enabledNotified = false;
+            c.EngineOnDisable();
+            Send(c, "OnDisable");
         }
 
         // ---------------- destruction ----------------
@@ -193,15 +189,7 @@ namespace UnityEngine
             Collect(go, all);
             foreach (GameObject g in all)
             {
-                foreach (Component c in g.components.ToArray())
-                {
-                    if (!c.isDestroyed && c.enabledNotified)
-                    {
-                        c.enabledNotified = false;
-                        c.EngineOnDisable();
-                        Send(c, "OnDisable");
-                    }
-                }
+                foreach (Component c in g.components.ToArray()) NotifyDisable(c);
             }
             foreach (GameObject g in all)
             {
@@ -231,12 +219,7 @@ namespace UnityEngine
 
         private static void DestroyComponent(Component c)
         {
-            if (c.enabledNotified)
-            {
-                c.enabledNotified = false;
-                c.EngineOnDisable();
-                Send(c, "OnDisable");
-            }
+            NotifyDisable(c);
             if (c.awoken) Send(c, "OnDestroy");
             c.isDestroyed = true;
             if (c.gameObject != null) c.gameObject.components.Remove(c);
