@@ -78,20 +78,13 @@ namespace UnityEngine
             return found;
         }
 
-        internal static void Send(Component c, string message)
+        /// <summary>Calls the script's method of that name taking as many arguments, if it has one.</summary>
+        internal static void Send(Component c, string message, params object[] args)
         {
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
-            MethodInfo m = FindMethod(mb.GetType(), message, 0);
-            if (m != null) Call(mb, m, null);
-        }
-
-        internal static void Send(Component c, string message, object arg)
-        {
-            MonoBehaviour mb = c as MonoBehaviour;
-            if (mb == null) return;
-            MethodInfo m = FindMethod(mb.GetType(), message, 1);
-            if (m != null) Call(mb, m, new object[] { arg });
+            MethodInfo m = FindMethod(mb.GetType(), message, args.Length);
+            if (m != null) Call(mb, m, args);
         }
 
         private static void Call(object target, MethodInfo m, object[] args)
@@ -289,8 +282,7 @@ namespace UnityEngine
                 if (!inv.target.gameObject.activeInHierarchy) continue;   // waits until its object is active
                 if (inv.repeat > 0f) inv.due += inv.repeat;
                 else invokes.Remove(inv);
-                MethodInfo m = FindMethod(inv.target.GetType(), inv.method, 0);
-                if (m != null) Call(inv.target, m, null);
+                Send(inv.target, inv.method);
             }
         }
 
@@ -319,26 +311,17 @@ namespace UnityEngine
                 MonoBehaviour mb = c as MonoBehaviour;
                 if (mb == null || mb.isDestroyed || !mb.started || !mb.enabledFlag) continue;
                 if (!mb.gameObject.activeInHierarchy) continue;
-                MethodInfo m = FindMethod(mb.GetType(), message, 0);
-                if (m != null) Call(mb, m, null);
+                Send(mb, message);
             }
         }
 
-        internal static void BroadcastToActive(string message, object arg)
+        /// <summary>Sends the message to every script on an active object.</summary>
+        internal static void BroadcastToActive(string message, params object[] args)
         {
             foreach (Component c in components.ToArray())
             {
                 if (c.isDestroyed || !(c is MonoBehaviour) || !c.gameObject.activeInHierarchy) continue;
-                Send(c, message, arg);
-            }
-        }
-
-        internal static void BroadcastToActive(string message)
-        {
-            foreach (Component c in components.ToArray())
-            {
-                if (c.isDestroyed || !(c is MonoBehaviour) || !c.gameObject.activeInHierarchy) continue;
-                Send(c, message);
+                Send(c, message, args);
             }
         }
 
