@@ -1,6 +1,7 @@
 // Stand-in for the TNet networking library: main-thread delivery. Socket threads queue events;
-// a hidden persistent GameObject's behaviour runs them in its Update. Callbacks and RFCs are
-// found by reflection (any access level, inherited too) and arguments are converted by position.
+// a hidden persistent GameObject's behaviour runs them in its Update. Callbacks go out as the
+// engine's messages; RFCs are found by reflection (any access level, inherited too) and their
+// arguments are converted by position.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,7 +17,6 @@ namespace TNet
 		private static readonly ConcurrentQueue<Action> queue = new ConcurrentQueue<Action>();
 		private static TNManagerPump pump;
 		private static readonly Dictionary<Type, Dictionary<byte, MethodInfo>> rfcCache = new Dictionary<Type, Dictionary<byte, MethodInfo>>();
-		private static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 
 		/// <summary>Queues work for the main thread (callable from any thread).</summary>
 		public static void Post(Action a)
@@ -77,63 +77,10 @@ namespace TNet
 			return map.TryGetValue(id, out found) ? found : null;
 		}
 
-		/// <summary>The most derived method of that name whose parameters can take the arguments.</summary>
-		private static MethodInfo FindMethod(Type type, string name, object[] args)
-		{
-			string key = type.AssemblyQualifiedName + "|" + name + "|" + args.Length;
-			MethodInfo cached;
-			lock (methodCache)
-			{
-				if (methodCache.TryGetValue(key, out cached)) return cached;
-			}
-			MethodInfo result = null;
-			for (Type t = type; t != null && result == null && t != typeof(MonoBehaviour); t = t.BaseType)
-			{
-				foreach (MethodInfo mi in t.GetMethods(Flags))
-				{
-					if (mi.Name != name || mi.IsGenericMethodDefinition) continue;
-					ParameterInfo[] ps = mi.GetParameters();
-					if (ps.Length != args.Length) continue;
-					object[] tmp;
-					if (!ConvertArgs(ps, args, out tmp)) continue;
-					result = mi;
-					break;
-				}
-			}
-			// Only cache by shape when no argument can be null (a null fits more signatures).
-			if (Array.IndexOf(args, null) < 0)
-			{
-				lock (methodCache) methodCache[key] = result;
-			}
-			return result;
-		}
-
 		/// <summary>Calls the named method on every behaviour of every active object that has it.</summary>
 		public static void Broadcast(string name, params object[] args)
 		{
-			foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
-			{
-				if (mb == null) continue;
-				MethodInfo mi = FindMethod(mb.GetType(), name, args);
-				if (mi == null) continue;
-				object[] converted;
-				ConvertArgs(mi.GetParameters(), args, out converted);
-				Call(mi, mb, converted);
-			}
-		}
-
-		/// <summary>Calls one receiver; an exception it throws is logged (as the engine does) and the
-		/// other receivers and events still run.</summary>
-		public static void Call(MethodInfo mi, object target, object[] args)
-		{
-			try
-			{
-				mi.Invoke(target, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				Debug.LogException(e.InnerException ?? e);
-			}
+			EngineCore.BroadcastToActive(name, args);
 		}
 
 		/// <summary>Converts received arguments to the parameter types, by position.</summary>

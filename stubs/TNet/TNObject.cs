@@ -38,7 +38,7 @@ namespace TNet
 						args.Length + " received argument(s)");
 					continue;
 				}
-				Dispatch.Call(mi, mb, converted);
+				EngineCore.Call(mb, mi, converted);
 			}
 			return found;
 		}

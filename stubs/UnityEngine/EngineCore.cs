@@ -87,7 +87,8 @@ namespace UnityEngine
             if (m != null) Call(mb, m, args);
         }
 
-        private static void Call(object target, MethodInfo m, object[] args)
+        /// <summary>Calls a script's method; what it throws is logged and the caller goes on.</summary>
+        internal static void Call(object target, MethodInfo m, object[] args)
         {
             try
             {
