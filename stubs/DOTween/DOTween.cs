@@ -46,48 +46,28 @@ namespace DG.Tweening
         {
             if (tweens.Count == 0) return;
             // A copy: OnComplete callbacks start new tweens, which first run on the next frame.
-            Tween[] running = tweens.ToArray();
-            foreach (Tween t in running)
+            foreach (Tween t in tweens.ToArray())
             {
-                if (!t.active) continue;
                 if (!t.TargetAlive())
                 {
-                    t.active = false;
                     tweens.Remove(t);
                     continue;
                 }
                 bool done;
-                if (useSafeMode)
+                try { done = t.Advance(deltaTime); }
+                catch (Exception e) when (useSafeMode)
                 {
-                    try { done = t.Advance(deltaTime); }
-                    catch (Exception e)
-                    {
-                        Debug.LogWarning("DOTween: tween dropped after an error: " + e);
-                        t.active = false;
-                        tweens.Remove(t);
-                        continue;
-                    }
-                }
-                else
-                {
-                    done = t.Advance(deltaTime);
-                }
-                if (done)
-                {
-                    t.active = false;
+                    Debug.LogWarning("DOTween: tween dropped after an error: " + e);
                     tweens.Remove(t);
-                    TweenCallback cb = t.onComplete;
-                    t.onComplete = null;
-                    if (cb != null)
-                    {
-                        if (useSafeMode)
-                        {
-                            try { cb(); }
-                            catch (Exception e) { Debug.LogWarning("DOTween: OnComplete callback error: " + e); }
-                        }
-                        else cb();
-                    }
+                    continue;
                 }
+                if (!done) continue;
+                tweens.Remove(t);
+                TweenCallback cb = t.onComplete;
+                t.onComplete = null;
+                if (cb == null) continue;
+                try { cb(); }
+                catch (Exception e) when (useSafeMode) { Debug.LogWarning("DOTween: OnComplete callback error: " + e); }
             }
         }
     }

@@ -21,7 +21,6 @@ namespace DG.Tweening
         internal float duration;
         internal float elapsed;
         internal bool started;
-        internal bool active = true;
         internal Ease ease = Ease.Unset;
         internal TweenCallback onComplete;
 
@@ -34,11 +33,6 @@ namespace DG.Tweening
             {
                 started = true;
                 OnStart();
-            }
-            if (duration <= 0f)
-            {
-                Apply(1f);
-                return true;
             }
             elapsed += dt;
             if (elapsed >= duration - 1e-5f)
@@ -152,7 +146,7 @@ namespace DG.Tweening
         {
             start = target.rotation;
             Vector3 dir = towards - target.position;
-            if (dir.x * dir.x + dir.y * dir.y + dir.z * dir.z < 1e-12f)
+            if (dir.sqrMagnitude < 1e-12f)
                 end = start;
             else
                 end = Quaternion.LookRotation(dir, up);
@@ -197,16 +191,10 @@ namespace DG.Tweening
                 {
                     // The last sample of each segment is the waypoint itself.
                     samples[k] = j == per ? pts[s + 1] : Segment(s, (float)j / per);
-                    lengths[k] = lengths[k - 1] + Distance(samples[k - 1], samples[k]);
+                    lengths[k] = lengths[k - 1] + Vector3.Distance(samples[k - 1], samples[k]);
                     k++;
                 }
             }
-        }
-
-        static float Distance(Vector3 a, Vector3 b)
-        {
-            float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
-            return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
         /// <summary>Catmull-Rom between pts[s] and pts[s+1], the end points repeated as outer controls.</summary>
