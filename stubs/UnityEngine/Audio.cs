@@ -106,6 +106,5 @@ namespace UnityEngine
     {
         private static float globalVolume = 1f;
         public static float volume { get { return globalVolume; } set { globalVolume = value; } }
-        public static bool pause { get; set; }
     }
 }

@@ -50,7 +50,6 @@ namespace UnityEngine
             Screen.Reset();
             QualitySettings.Reset();
             AudioListener.volume = 1f;
-            AudioListener.pause = false;
             PlayerPrefs.Forget();
             QuitRequested = false;
         }

@@ -15,9 +15,7 @@ namespace UnityEngine
         private int layerIndex;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, true) { }
-
-        internal GameObject(string name, bool register)
+        public GameObject(string name)
         {
             this.name = name;
             transformComponent = new Transform();

@@ -143,7 +143,7 @@ namespace UnityEngine
 
         private static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map)
         {
-            GameObject dst = new GameObject(src.name, false);
+            GameObject dst = new GameObject(src.name);
             dst.activeSelfFlag = parent == null ? false : src.activeSelf;
             dst.tag = src.tag;
             dst.layer = src.layer;

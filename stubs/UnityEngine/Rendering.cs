@@ -24,7 +24,6 @@ namespace UnityEngine
     {
         private Shader m_Shader;
         private Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public Material(Shader shader)
         {
@@ -38,12 +37,6 @@ namespace UnityEngine
             m_Shader = source.m_Shader;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
-        }
-
-        internal Material Copy()
-        {
-            return new Material(this);
         }
 
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
@@ -52,51 +45,14 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private bool m_Enabled = true;
-        private Material[] m_Materials = new Material[0];
-        [NonSerialized] private bool instanced;
+        private Material m_Material;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
-        public Material sharedMaterial
-        {
-            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-            set
-            {
-                if (m_Materials.Length == 0) m_Materials = new Material[1];
-                m_Materials[0] = value;
-                instanced = false;
-            }
-        }
+        public Material sharedMaterial { get { return m_Material; } set { m_Material = value; } }
 
-        /// <summary>This renderer's own copy of its material (made on first use, as the engine does).</summary>
-        public Material material
-        {
-            get
-            {
-                MakeInstances();
-                return sharedMaterial;
-            }
-            set
-            {
-                sharedMaterial = value;
-                instanced = true;
-            }
-        }
-
-        private void MakeInstances()
-        {
-            if (instanced) return;
-            instanced = true;
-            for (int i = 0; i < m_Materials.Length; i++)
-            {
-                if (m_Materials[i] != null)
-                {
-                    Material copy = m_Materials[i].Copy();
-                    copy.name = m_Materials[i].name + " (Instance)";
-                    m_Materials[i] = copy;
-                }
-            }
-        }
+        /// <summary>Gives the renderer a material of its own (only ever set by the code).</summary>
+        public Material material { set { m_Material = value; } }
     }
 
     public class MeshRenderer : Renderer { }

@@ -1,4 +1,4 @@
-// Stand-in for the engine (Unity): Screen, Resolution, SleepTimeout, Cursor and QualitySettings —
+// Stand-in for the engine (Unity): Screen, Resolution, SleepTimeout and QualitySettings —
 // plain stored state with the engine's defaults (Unity's six default quality level names).
 namespace UnityEngine
 {
@@ -6,21 +6,12 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int refreshRate;
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
         public const int SystemSetting = -2;
-    }
-
-    public enum CursorLockMode { None = 0 }
-
-    public static class Cursor
-    {
-        public static CursorLockMode lockState { get; set; }
     }
 
     public static class Screen
@@ -31,7 +22,6 @@ namespace UnityEngine
         public static int height { get; private set; } = 768;
         public static bool fullScreen { get; set; }
         public static bool showCursor { get; set; } = true;
-        public static bool lockCursor { get; set; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         /// <summary>The resolutions the display offers, smallest first.</summary>
@@ -42,7 +32,7 @@ namespace UnityEngine
                 Resolution[] list = new Resolution[sizes.GetLength(0)];
                 for (int i = 0; i < list.Length; i++)
                 {
-                    list[i] = new Resolution { width = sizes[i, 0], height = sizes[i, 1], refreshRate = 60 };
+                    list[i] = new Resolution { width = sizes[i, 0], height = sizes[i, 1] };
                 }
                 return list;
             }
@@ -64,9 +54,7 @@ namespace UnityEngine
             height = 768;
             fullScreen = false;
             showCursor = true;
-            lockCursor = false;
             sleepTimeout = SleepTimeout.SystemSetting;
-            Cursor.lockState = CursorLockMode.None;
         }
     }
 
@@ -83,9 +71,7 @@ namespace UnityEngine
             if (index < 0 || index >= levelNames.Length) return;
             level = index;
         }
-        public static int antiAliasing { get; set; }
-        public static int vSyncCount { get; set; } = 1;
 
-        internal static void Reset() { level = DefaultLevel; antiAliasing = 0; vSyncCount = 1; }
+        internal static void Reset() { level = DefaultLevel; }
     }
 }

@@ -1,12 +1,11 @@
 // Stand-in for the engine (Unity): Transform — parent/children, local and world position and
 // rotation (no scale math: localScale is only stored), Find/FindChild by path, GetChild, LookAt,
 // direction and point conversions.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentTransform;
         private readonly List<Transform> children = new List<Transform>();
@@ -81,8 +80,6 @@ namespace UnityEngine
             if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
             return children[index];
         }
-
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         /// <summary>A descendant by name or by a path of names separated by '/'; inactive ones count.</summary>
         public Transform Find(string name)
