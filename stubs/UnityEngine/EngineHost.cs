@@ -12,7 +12,7 @@ namespace UnityEngine
         public static string DataPath = Path.Combine(AppContext.BaseDirectory, "Data");
 
         /// <summary>The PlayerPrefs file; changing it makes PlayerPrefs read the new file on next use.</summary>
-        public static string PrefsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Battlemass", "prefs.txt");
+        public static string PrefsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Battlemass", "prefs.txt");
 
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested;
