@@ -158,9 +158,10 @@ namespace Host
 			Btn(t, "Lobby/ServerList/Panel/Back", ui.CancelServerList, "Back");
 
 			ui.optionsScreen = Off(At(t, "Lobby/Options"));
-			Tgl(t, "Lobby/Options/Panel/Options/Audio", on => { if (on) { ui.ShowAudioPanel(); } });
-			Tgl(t, "Lobby/Options/Panel/Options/Video", on => { if (on) { ui.ShowVideoPanel(); } });
-			Tgl(t, "Lobby/Options/Panel/Options/Game", on => { if (on) { ui.ShowGamePanel(); } });
+			ToggleGroup tabs = At(t, "Lobby/Options/Panel/Options").AddComponent<ToggleGroup>();
+			Tgl(t, "Lobby/Options/Panel/Options/Audio", on => { if (on) { ui.ShowAudioPanel(); } }).group = tabs;
+			Tgl(t, "Lobby/Options/Panel/Options/Video", on => { if (on) { ui.ShowVideoPanel(); } }).group = tabs;
+			Tgl(t, "Lobby/Options/Panel/Options/Game", on => { if (on) { ui.ShowGamePanel(); } }).group = tabs;
 			ui.audioPanel = At(t, "Lobby/Options/Panel/AudioPanel");
 			Sld(t, "Lobby/Options/Panel/AudioPanel/Global/VolSoundSlider", v => ui.OnGlobalVolumeChanged());
 			Sld(t, "Lobby/Options/Panel/AudioPanel/Music/VolMusicSlider", v => ui.OnMusicVolumeChanged());

@@ -47,6 +47,11 @@ namespace Tests
 				Assert.Contains("listener 0.40", screen);
 				Assert.Contains("audio: Lobby Music volume 0.30", screen);
 				first.Run("click Lobby/Options/Panel/Options/Game", "click Lobby/Options/Panel/GamePanel/FastMove/Toggle", "click Lobby/Options/Panel/Close");
+				// The tabs are one group: reopened on Audio, one click reaches Game, a second leaves it on.
+				screen = first.Run("click Lobby/MainMenu/Options", "click Lobby/Options/Panel/Options/Game");
+				Assert.Contains("toggle: Lobby/Options/Panel/Options/Audio off", screen);
+				Assert.Contains("toggle: Lobby/Options/Panel/GamePanel/FastMove/Toggle on", screen);
+				Assert.Contains("toggle: Lobby/Options/Panel/Options/Game on", first.Run("click Lobby/Options/Panel/Options/Game"));
 			}
 			using TestGame second = new TestGame(folder: folder);
 			string start = second.Run("wait 0.1");
