@@ -234,6 +234,13 @@ namespace Host
 						}
 					}
 				}
+				foreach (Highlighter h in UnityEngine.Object.FindObjectsOfType<Highlighter>())
+				{
+					if (h.mode != HighlightMode.Off && h.GetComponent<Unit>() == null)
+					{
+						output.WriteLine("highlight: " + h.name + " tile " + NearestTile(h.transform.position) + " " + h.mode);
+					}
+				}
 				output.WriteLine("markers:" + string.Concat(Map.Instance.tiles.Where(t => t.marker != null && t.marker.activeSelf).Select(t => " " + t.idx)));
 				VectorLine line = (VectorLine)typeof(GameSession).GetField("movementLine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
 				output.WriteLine("path:" + (line == null ? string.Empty : string.Concat(line.points3.Select(p => " " + NearestTile(p)))));
@@ -297,6 +304,10 @@ namespace Host
 			if (input != null)
 			{
 				output.WriteLine("input: " + path + " \"" + input.text + "\"");
+			}
+			if (t.name == "Flash")
+			{
+				output.WriteLine("mark: " + path);
 			}
 			for (int i = 0; i < t.childCount; i++)
 			{

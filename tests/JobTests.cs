@@ -104,15 +104,25 @@ namespace Tests
 			using TestGame game = new TestGame();
 			string screen = game.Run("click Lobby/MainMenu/Tutorial", "wait 1");
 			string seen = string.Empty;
+			System.Collections.Generic.List<string> marks = new System.Collections.Generic.List<string>();
 			for (int i = 0; i < 40 && screen.Contains("turn:"); i++)
 			{
 				seen += screen;
+				string shown = string.Join(", ", screen.Split('\n').Where(l => l.StartsWith("mark:") || l.StartsWith("highlight:")).Select(l => l.Trim()));
+				if (shown.Length > 0 && (marks.Count == 0 || marks[marks.Count - 1] != shown))
+				{
+					marks.Add(shown);
+				}
 				screen = game.Run(screen.Contains("button: HUD/Tutorial/Message/Next") ? "click HUD/Tutorial/Message/Next" : "wait 1", "wait 1");
 			}
 			// The scripted attack hits the red unit and the scripted harvest of tile 69 (a resource) gives 2 edon.
 			Assert.Contains("health 3/5", seen);
 			Assert.Contains("ui: HUD/EdonNfo/Value \"7\"", seen);
 			Assert.Contains("that is the basics of the game", seen);
+			// Each step shows the one mark it points at; the next step turns it off.
+			Assert.Equal(new[] { "mark: HUD/TurnNfo/Flash", "highlight: Resource 69 tile 69 Flashing", "mark: HUD/EdonNfo/Flash",
+				"mark: HUD/UnitNfo/ActionButton/Flash", "mark: HUD/UnitNfo/Stats/Health/Flash", "mark: HUD/UnitNfo/Stats/Moves/Flash",
+				"mark: HUD/UnitNfo/Stats/Attack/Flash", "mark: HUD/UnitNfo/Stats/Range/Flash" }, marks);
 			Assert.Contains("button: Lobby/MainMenu/Tutorial", screen);
 			Assert.Contains("audio: Lobby Music", screen);
 		}
