@@ -210,13 +210,28 @@ namespace Tests
 		[Fact]
 		public void NetworkTimeoutStretchesWhilePaused()
 		{
-			using TestGame game = new TestGame();
-			game.Run(Create("LAN", "Test Match", string.Empty));
-			Until(game, "Waiting for opponent to join ...");
-			game.Run("focus off");
-			Assert.Equal(600, TNet.TNManager.timeout);
-			game.Run("focus on");
-			Assert.Equal(10, TNet.TNManager.timeout);
+			using Program host = new Program();
+			using TestGame guest = new TestGame();
+			host.Send(Create("LAN", "Test Match", string.Empty));
+			host.Expect("Waiting for opponent to join ...");
+			guest.Run(Join("LAN"));
+			Until(guest, "ServerRow(Clone)/Name \"Test Match\"");
+			guest.Run(Row, "click Lobby/ServerList/Panel/JoinButton");
+			Until(guest, "turn: 1 phase Harvest active red Remote");
+			string hostScreen = host.Expect("turn: 1 phase Harvest active blue Local");
+
+			// Paused past the usual 10 s: no frame runs, both stay in the match, the host's harvest arrives after.
+			guest.Run("focus off");
+			host.Send("tile " + Regex.Match(hostScreen, @"markers: (\d+)").Groups[1].Value);
+			Thread.Sleep(11000);
+			Assert.Contains("turn: 1 phase Harvest", guest.Run("wait 1"));
+			Assert.DoesNotContain("opponent has quit", host.Expect("turn: 1 phase Build active blue Local"));
+			guest.Run("focus on");
+			Assert.DoesNotContain("opponent has quit", Until(guest, "turn: 1 phase Build active red Remote"));
+
+			// Frames stop while not paused: the server drops the guest, whose match ends once it runs again.
+			host.Expect("Congratulations, you've won this match. Your opponent has quit.", 15);
+			Until(guest, "Your opponent has quit.");
 		}
 
 		[Fact]

@@ -123,13 +123,14 @@ namespace TNet
 		}
 	}
 
-	/// <summary>The hidden persistent behaviour whose Update delivers the queued network events.
+	/// <summary>The hidden persistent behaviour whose Update keeps the connection alive and delivers the queued network events.
 	/// It is only destroyed when the whole engine is reset: then the program's networking ends too
 	/// (connection, UDP, game server dropped silently; nothing left queued for the next run).</summary>
 	internal sealed class TNManagerPump : MonoBehaviour
 	{
 		private void Update()
 		{
+			TNManager.KeepAlive();
 			Dispatch.Run();
 		}
 

@@ -18,7 +18,7 @@ namespace TNet
 		private static bool mConnected;
 		private static bool mInChannel;
 		private static int mPlayerID;
-		private static int mTimeout = 10;
+		private static long mLastKeepAlive;
 		private static readonly List<Player> mPlayers = new List<Player>();
 
 		/// <summary>Connected to a game server (and greeted by it)?</summary>
@@ -30,12 +30,20 @@ namespace TNet
 		/// <summary>The other players in the channel this program is in.</summary>
 		public static List<Player> players { get { return mPlayers; } }
 
-		/// <summary>The timeout set with SetTimeout, in seconds (kept, not enforced).</summary>
-		public static int timeout { get { return mTimeout; } }
-
+		/// <summary>How long the game server waits for a word from this program before it drops it
+		/// (10 seconds until set).</summary>
 		public static void SetTimeout(int seconds)
 		{
-			mTimeout = seconds;
+			if (mConn == null || !mConnected) return;
+			mConn.Send(Wire.Frame(Packet.SetTimeout, delegate (BinaryWriter w) { w.Write(seconds); }));
+		}
+
+		/// <summary>Each frame: about once a second, tells the game server this program still runs.</summary>
+		internal static void KeepAlive()
+		{
+			if (mConn == null || !mConnected || Environment.TickCount64 - mLastKeepAlive < 1000) return;
+			mLastKeepAlive = Environment.TickCount64;
+			mConn.Send(Wire.Frame(Packet.KeepAlive, null));
 		}
 
 		/// <summary>Connects to a game server; the result comes as OnNetworkConnect(success, message).</summary>
@@ -102,7 +110,6 @@ namespace TNet
 			if (c != null) c.Abandon();
 			ResetState();
 			mPlayerID = 0;
-			mTimeout = 10;
 			StopUDP();
 			TNServerInstance.Stop();
 			TNLobbyClient.ResetShared();

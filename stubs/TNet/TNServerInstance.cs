@@ -1,8 +1,9 @@
 // Stand-in for the TNet networking library: TNServerInstance, the game server run inside this
 // program. A TCP listener on 127.0.0.1:tcpPort served by one thread of its own (a select loop):
 // it greets players, keeps channels (password set by the first joiner, player limit), relays RFCs
-// to their target player, tells the players of a channel when another joins or leaves, and
-// registers itself with a lobby server (stand-in) when given one.
+// to their target player, tells the players of a channel when another joins or leaves, drops a
+// player silent for longer than its timeout, and registers itself with a lobby server (stand-in)
+// when given one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,6 +80,8 @@ namespace TNet
 			public string name = "Guest";
 			public bool greeted;
 			public Channel channel;
+			public long heard = Environment.TickCount64;
+			public int timeout = 10;
 		}
 
 		private class Channel
@@ -133,6 +136,7 @@ namespace TNet
 			Client p = (Client)peer;
 			Packet type;
 			BinaryReader r = Wire.Open(payload, out type);
+			p.heard = Environment.TickCount64;
 			if (!p.greeted && type != Packet.Hello)
 			{
 				Drop(p);
@@ -173,6 +177,11 @@ namespace TNet
 						Send(p, Wire.Frame(Packet.LeftChannel, null));
 					}
 					break;
+				case Packet.KeepAlive:
+					break;
+				case Packet.SetTimeout:
+					p.timeout = r.ReadInt32();
+					break;
 				case Packet.ForwardRFC:
 				{
 					int target = r.ReadInt32();
@@ -205,6 +214,17 @@ namespace TNet
 					Send(p, Wire.Frame(Packet.Error, delegate (BinaryWriter w) { w.Write("Unknown packet " + (int)type); }));
 					break;
 				}
+			}
+		}
+
+		/// <summary>Drops each player heard nothing from for longer than its timeout.</summary>
+		private protected override void Tick()
+		{
+			long now = Environment.TickCount64;
+			foreach (Peer peer in peers.ToArray())
+			{
+				Client p = (Client)peer;
+				if (now - p.heard > p.timeout * 1000L) Drop(p);
 			}
 		}
 

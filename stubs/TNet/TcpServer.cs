@@ -44,6 +44,9 @@ namespace TNet
 
 		private protected abstract void Failed(Exception e);
 
+		/// <summary>Runs on the server's thread after each wait for input (at least every 50 ms).</summary>
+		private protected virtual void Tick() { }
+
 		/// <summary>Runs on the server's thread once it stops, before every connection is closed.</summary>
 		private protected virtual void Stopping() { }
 
@@ -100,6 +103,7 @@ namespace TNet
 							if (bySocket.TryGetValue(s, out p)) Receive(p);
 						}
 					}
+					Tick();
 				}
 			}
 			catch (Exception e)

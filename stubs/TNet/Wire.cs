@@ -21,6 +21,8 @@ namespace TNet
 		JoinChannel = 2,    // int channel, nstring password, int playerLimit, bool persistent, nstring levelName
 		LeaveChannel = 3,   // -
 		ForwardRFC = 4,     // int targetPlayerId, byte rfcId, args
+		KeepAlive = 5,      // -
+		SetTimeout = 6,     // int seconds
 		// game server -> client
 		Welcome = 101,      // int yourPlayerId
 		JoinResult = 102,   // bool success, nstring message, int channel, int n, n x (int id, string name)

@@ -14,6 +14,9 @@ namespace UnityEngine
         /// <summary>The PlayerPrefs file; changing it makes PlayerPrefs read the new file on next use.</summary>
         public static string PrefsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Battlemass", "prefs.txt");
 
+        /// <summary>False while the window has no focus: the player is paused and Step runs nothing.</summary>
+        private static bool focused = true;
+
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested;
 
@@ -28,6 +31,7 @@ namespace UnityEngine
         /// <summary>One frame: Start for new scripts, Update, due Invokes, LateUpdate, end-of-frame destroys.</summary>
         public static void Step(float deltaTime)
         {
+            if (!focused) return;
             Time.BeginFrame(deltaTime);
             InputState.BeginFrame();
             try
@@ -52,6 +56,7 @@ namespace UnityEngine
             AudioListener.volume = 1f;
             PlayerPrefs.Forget();
             QuitRequested = false;
+            focused = true;
         }
 
         public static void PressKey(KeyCode key) { InputState.Press(key); }
@@ -60,9 +65,11 @@ namespace UnityEngine
         public static void HoldMouse(int button, bool held) { InputState.Hold(KeyCode.Mouse0 + button, held); }
         public static void SetAxis(string name, float value) { InputState.axes[name] = value; }
 
-        /// <summary>OnApplicationFocus(focus), then OnApplicationPause(!focus), to every script on an active object.</summary>
+        /// <summary>OnApplicationFocus(focus), then OnApplicationPause(!focus), to every script on an active object;
+        /// no frames run while the focus is off.</summary>
         public static void SendFocus(bool focus)
         {
+            focused = focus;
             EngineCore.BroadcastToActive("OnApplicationFocus", focus);
             EngineCore.BroadcastToActive("OnApplicationPause", !focus);
         }
