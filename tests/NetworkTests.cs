@@ -70,14 +70,20 @@ namespace Tests
 				string screen = string.Empty;
 				for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; )
 				{
+					// Each screen is read to its end before the next is asked for, so none runs into the next.
 					int mark = Output.Length;
 					Send("show");
-					Thread.Sleep(300);
-					screen = Output.Substring(mark);
+					do
+					{
+						Thread.Sleep(100);
+						screen = Output.Substring(mark);
+					}
+					while (!screen.Contains("display:") && DateTime.UtcNow < end);
 					if (screen.Contains(text) && screen.Contains("display:"))
 					{
 						return screen;
 					}
+					Thread.Sleep(200);
 				}
 				Assert.Fail("\"" + text + "\" not shown; last screen:\n" + screen);
 				return null;
