@@ -515,6 +515,8 @@ namespace Battlemass
 					{
 						if (u.CanAttackTarget(fus[j]))
 						{
+							// An enemy is in reach from here: the walk ends on this step.
+							i = nodes.Count;
 							break;
 						}
 					}

@@ -188,6 +188,7 @@ namespace Battlemass
 				if (Physics.Raycast(ray, out hit, 100, clickTargetMask))
 				{
 					targetTr = hit.transform;
+					doLookAtPos = false;
 					moveSlower = false;
 				}
 			}

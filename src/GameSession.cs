@@ -336,7 +336,7 @@ namespace Battlemass
             }
             
             go = (GameObject)(Instantiate(mainBuildingFabs[(player1.isBlue == true) ? 0 : 1]));
-            go.transform.position = Map.Instance.mapnav.grid[Map.Instance.playerStartIdx_1].position;
+            go.transform.position = Map.Instance.mapnav.grid[Map.Instance.playerStartIdx_1].position + Map.Instance.tileTopOffs;
             go.name = "Base Player 1";
             go.transform.parent = buildings.transform;
             Map.Instance.tiles[Map.Instance.playerStartIdx_1].landUnit = go.GetComponent<Unit>();
@@ -450,6 +450,7 @@ namespace Battlemass
                 acknowledgeTimer -= Time.deltaTime;
                 if(acknowledgeTimer <= 0 || BattlemassNet.Instance.oppHasAcknowledged == true)
                 {
+                    CancelInvoke("SessionEnd");
                     Invoke("SessionEnd", 0);
                 }
             }

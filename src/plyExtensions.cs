@@ -69,11 +69,11 @@ public static class plyExtensions
 		float g = color.g * 255;
 		float b = color.b * 255;
 		
-		string hr = color.GetHex(Mathf.FloorToInt(r / 16));
+		string hr = color.GetHex(Mathf.RoundToInt(r) / 16);
 		string lr = color.GetHex(Mathf.RoundToInt(r) % 16);
-		string hg = color.GetHex(Mathf.FloorToInt(g / 16));
+		string hg = color.GetHex(Mathf.RoundToInt(g) / 16);
 		string lg = color.GetHex(Mathf.RoundToInt(g) % 16);
-		string hb = color.GetHex(Mathf.FloorToInt(b / 16));
+		string hb = color.GetHex(Mathf.RoundToInt(b) / 16);
 		string lb = color.GetHex(Mathf.RoundToInt(b) % 16);
 		
 		return hr + lr + hg + lg + hb + lb;

@@ -154,7 +154,10 @@ namespace Tests
 			game.Run(Hotseat);
 			Vector3 tile = Map.Instance.tiles[100].node.position;
 			// At the start the camera looks down the diagonal from 0.85 * 8 back: 4.81 in x and z.
-			float[] focus = Camera(game.Run("click HUD/UnitNfo/Deselect", "tile 100", "wait 2"));
+			// A clicked tile takes over from a point the game looked at.
+			game.Run("click HUD/UnitNfo/Deselect");
+			CameraController.Instance.LookAt(Map.Instance.tiles[174].node.position);
+			float[] focus = Camera(game.Run("tile 100", "wait 2"));
 			Assert.Equal(tile.x - 4.81, focus[0], 0.05);
 			Assert.Equal(tile.z - 4.81, focus[2], 0.05);
 			float[] right = Camera(game.Run("axis Horizontal 1", "wait 0.5", "axis Horizontal 0", "wait 1"));

@@ -107,6 +107,7 @@ namespace Tests
 			Assert.Contains("turn: 1 phase Harvest active blue Local", screen);
 			Assert.Contains("unit: red Base Player 2 tile 174 health 10/10", screen);
 			Assert.Contains("unit: blue Base Player 1 tile 186 health 10/10 moves 0/0 selected", screen);
+			Assert.All(new[] { 174, 186 }, t => Assert.Equal(Map.Instance.tiles[t].node.position + Map.Instance.tileTopOffs, Map.Instance.tiles[t].landUnit.transform.position));
 			Assert.Contains(129, Markers(screen));
 			screen = Play(game, "tile 129", "wait 1");
 			Assert.Contains("ui: HUD/EdonNfo/Value \"6\"", screen);
@@ -132,9 +133,11 @@ namespace Tests
 			s.player2.mainBuilding.TakeDamage(9);
 			Place(s.player1, 175, 4);
 			s.SetPhase(Phase.Combat);
-			string screen = Play(game, "tile 175", "tile 174", "wait 3");
-			Assert.Contains("ui: Message/Bar/Text \"Blue Player won this match.\"", screen);
+			// The base is gone after the shot; the match ends when its explosion is over, 2 s later.
+			string screen = Play(game, "tile 175", "tile 174", "wait 1.5");
 			Assert.DoesNotContain("unit: red Base", screen);
+			Assert.DoesNotContain("Message/Bar", screen);
+			Assert.Contains("ui: Message/Bar/Text \"Blue Player won this match.\"", Play(game, "wait 1.5"));
 			screen = Play(game, "click Message/Button_1", "wait 1");
 			Assert.Contains("button: Lobby/PlayMenu/Hotseat", screen);
 			Assert.DoesNotContain("turn:", screen);

@@ -1,6 +1,6 @@
 /*
  * The rules the jobs rest on: board generation and its text form, the hex board's neighbours,
- * rings and distances, saved settings, and the small helpers in plyUtil.
+ * rings and distances, saved settings, and the small helpers in plyUtil and plyExtensions.
  */
 using System;
 using System.Collections.Generic;
@@ -235,6 +235,12 @@ namespace Tests
 		public void ClampAngleWrapsOneTurnThenClamps(float angle, float min, float max, float want)
 		{
 			Assert.Equal(want, plyUtil.ClampAngle(angle, min, max));
+		}
+
+		[Fact]
+		public void ColourHexRoundsEachChannelOnce()
+		{
+			Assert.Equal("80FF00", new Color(0.5f, 1f, 0f).RGBToHex());
 		}
 
 		[Fact]
