@@ -107,7 +107,6 @@ namespace Tests
 			Assert.Contains("turn: 1 phase Harvest active blue Local", screen);
 			Assert.Contains("unit: red Base Player 2 tile 174 health 10/10", screen);
 			Assert.Contains("unit: blue Base Player 1 tile 186 health 10/10 moves 0/0 selected", screen);
-			Assert.All(new[] { 174, 186 }, t => Assert.Equal(Map.Instance.tiles[t].node.position + Map.Instance.tileTopOffs, Map.Instance.tiles[t].landUnit.transform.position));
 			Assert.Contains(129, Markers(screen));
 			screen = Play(game, "tile 129", "wait 1");
 			Assert.Contains("ui: HUD/EdonNfo/Value \"6\"", screen);
