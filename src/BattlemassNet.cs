@@ -368,7 +368,7 @@ namespace Battlemass
 				
 				state = State.WaitingToStart;
 
-				tno.Send((byte)RFCs.OnMatchData, otherPlayer, Map.Instance.EnodeMapData());
+				tno.Send((byte)RFCs.OnMatchData, otherPlayer, Map.Instance.EncodeMapData());
 			}
 		}
 		

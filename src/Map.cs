@@ -389,7 +389,7 @@ namespace Battlemass
 			return path;
 		}
 
-		public string EnodeMapData() {
+		public string EncodeMapData() {
 			// Format: size index, then char 29, then one record per tile, each ending with char
 			// 30. A valid tile holds height, style, prop flag and resource flag separated by char
 			// 31, and an invalid node is written as "*". CreateMap(string) reads this format.
@@ -449,7 +449,7 @@ namespace Battlemass
 			mapnav.minNodeHeight = 0;
 			// The height cap is always the largest option, because the real heights come from the
 			// data rather than from mapHeightOpt.
-			mapnav.maxNodeHeight = MapIntHeights[2];
+			mapnav.maxNodeHeight = MapIntHeights[(int)MapHeight.High];
 			mapnav.nodeHeightOpt = MapNav.NodeHeightOpt.Flat;
 			
 			GameObject floorGO = (GameObject)Instantiate(floorFabs[(int)mapSizeOpt]);
@@ -465,7 +465,7 @@ namespace Battlemass
 			
 			int jStart = -(mapnav.mapVerticalSize / 2);
 			int jLimit = mapnav.mapVerticalSize + jStart;
-			// Tiles must be filled in the same row-major order that EnodeMapData writes them, so
+			// Tiles must be filled in the same row-major order that EncodeMapData writes them, so
 			// that record cElm belongs to tile cElm.
 			for(int j = jStart; j < jLimit; j ++) {
 				for(int i = iStart; i < iLimit; i ++) {
@@ -559,7 +559,7 @@ namespace Battlemass
 			mapnav.mapVerticalSize = MapIntSizes[(int)mapSizeOpt][1];
 			mapnav.minNodeHeight = 0;
 			mapnav.maxNodeHeight = MapIntHeights[(int)mapHeightOpt];
-			mapnav.nodeHeightOpt = (MapType)mapTypeOpt == MapType.Flat ? MapNav.NodeHeightOpt.Flat : MapNav.NodeHeightOpt.Round;
+			mapnav.nodeHeightOpt = mapTypeOpt == MapType.Flat ? MapNav.NodeHeightOpt.Flat : MapNav.NodeHeightOpt.Round;
 			mapnav.CreateGrid();
 			if(mapTypeOpt == MapType.Smooth) {
 				mapnav.SmoothOut();

@@ -114,7 +114,7 @@ namespace Tests
 			Assert.Contains(want, t => t.Item2 == 0 && t.Item1);
 
 			s.matchOwner = false;
-			string text = Map.Instance.EnodeMapData();
+			string text = Map.Instance.EncodeMapData();
 			s.mapData = text;
 			Application.LoadLevel("map");
 			Map map = Map.Instance;
