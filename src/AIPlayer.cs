@@ -569,17 +569,17 @@ namespace Battlemass
 			
 			// Tiles within 3 that pass ValidateHarvestNode are candidates. Tiles with a special
 			// are taken first, and the rest are picked at random.
-			List<int> nums = Map.Instance.mapnav.NodeIndicesAround(unit.tile.idx, 3, false, ValidateHarvestNode);
+			List<int> nis = Map.Instance.mapnav.NodeIndicesAround(unit.tile.idx, 3, false, ValidateHarvestNode);
 			
-			if (nums.Count > 0)
+			if (nis.Count > 0)
 			{
-				for (int i = 0; i < nums.Count; i++)
+				for (int i = 0; i < nis.Count; i++)
 				{
-					if (Map.Instance.tiles[nums[i]].special != null)
+					if (Map.Instance.tiles[nis[i]].special != null)
 					{
-						HarvestTile(unit, Map.Instance.tiles[nums[i]]);
-						CameraController.Instance.LookAt(Map.Instance.tiles[nums[i]].go.transform.position);
-						GameSession.Instance.PlayHarvestSound(Map.Instance.tiles[nums[i]].go.transform.position);
+						HarvestTile(unit, Map.Instance.tiles[nis[i]]);
+						CameraController.Instance.LookAt(Map.Instance.tiles[nis[i]].go.transform.position);
+						GameSession.Instance.PlayHarvestSound(Map.Instance.tiles[nis[i]].go.transform.position);
 						this.waiting = true;
 						// Waits started here use a positive timer, so Update clears them by time
 						// and not by callback.
@@ -588,11 +588,11 @@ namespace Battlemass
 					}
 				}
 				
-				int num = Random.Range(0, nums.Count);
+				int pick = Random.Range(0, nis.Count);
 					
-				HarvestTile(unit, Map.Instance.tiles[nums[num]]);
-				CameraController.Instance.LookAt(Map.Instance.tiles[nums[num]].go.transform.position);
-				GameSession.Instance.PlayHarvestSound(Map.Instance.tiles[nums[num]].go.transform.position);
+				HarvestTile(unit, Map.Instance.tiles[nis[pick]]);
+				CameraController.Instance.LookAt(Map.Instance.tiles[nis[pick]].go.transform.position);
+				GameSession.Instance.PlayHarvestSound(Map.Instance.tiles[nis[pick]].go.transform.position);
 				this.waiting = true;
 				this.timer = 1.2f;
 				return true;
@@ -746,11 +746,11 @@ namespace Battlemass
 			
 			// Candidates are empty tiles within 5 of the base or of any harvester, with duplicates
 			// removed.
-			List<int> nis = Map.Instance.mapnav.NodeIndicesAround(this.mainBuilding.tile.idx, 5, false, HatvesterPlacementValidation);
+			List<int> nis = Map.Instance.mapnav.NodeIndicesAround(this.mainBuilding.tile.idx, 5, false, HarvesterPlacementValidation);
 			
 			for (int i = 0; i < this.harvesters.Count; i++)
 			{
-				List<int> hnis = Map.Instance.mapnav.NodeIndicesAround(this.harvesters[i].tile.node.idx, 5, false, HatvesterPlacementValidation);
+				List<int> hnis = Map.Instance.mapnav.NodeIndicesAround(this.harvesters[i].tile.node.idx, 5, false, HarvesterPlacementValidation);
 				for (int j = 0; j < hnis.Count; j++)
 				{
 					if (!nis.Contains(hnis[j])) nis.Add(hnis[j]);
@@ -846,7 +846,7 @@ namespace Battlemass
 			}
 		}
 		
-		private bool HatvesterPlacementValidation(MapNavKit.MapNavNode node)
+		private bool HarvesterPlacementValidation(MapNavKit.MapNavNode node)
 		{
 			if (!node.IsValid) return false;
 			// Harvesters need style 2 or more and a tile with no land or air occupant.
