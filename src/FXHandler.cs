@@ -230,9 +230,9 @@ namespace Battlemass
 			// New weapon instances are not parented under "Effects".
 			GameObject go = (GameObject)GameObject.Instantiate(fab);
 			go.SetActive(false);
-			ParticleSystem temp = go.GetComponent<ParticleSystem>();
-			objects[fab].Add(new WeaponFXObject() { go = go, ps = temp, timer = autoDisable});
-			return temp;
+			ParticleSystem ps = go.GetComponent<ParticleSystem>();
+			objects[fab].Add(new WeaponFXObject() { go = go, ps = ps, timer = autoDisable});
+			return ps;
 		}
 
 		public GameObject GetWeaponFXObject(GameObject fab, float autoDisable = 0)
@@ -261,8 +261,7 @@ namespace Battlemass
 			}
 			GameObject go = (GameObject)GameObject.Instantiate(fab);
 			go.SetActive(false);
-			ParticleSystem temp = go.GetComponent<ParticleSystem>();
-			objects[fab].Add(new WeaponFXObject() { go = go, ps = temp, timer = autoDisable});
+			objects[fab].Add(new WeaponFXObject() { go = go, ps = go.GetComponent<ParticleSystem>(), timer = autoDisable});
 			return go;
 		}
 

@@ -368,8 +368,7 @@ namespace Battlemass
         audioSources[activeAudio].mute = gameSettings.musicVolume <= 0f;
         // A coin flip chooses between one full play of a combat track and several passes of a
         // looping clip.
-        int r = Random.Range(0,2);
-        if (r == 0)
+        if (Random.Range(0,2) == 0)
         {
           audioSources[activeAudio].loop = false;
           audioSources[activeAudio].clip = combatMusics[Random.Range(0, combatMusics.Length)];

@@ -1264,10 +1264,8 @@ namespace Battlemass
             this.unitForPlacement = go.GetComponent<Unit>();
             BattlemassUI.Instance.SetBuildActive(true);
             markedNodes.Clear();
-            unitHlp = go.GetComponent<Unit>();
-            int searchLvl = (unitHlp.type == Unit.UnitType.Harvester) ? 5 : 1;
+            int searchLvl = (unitForPlacement.type == Unit.UnitType.Harvester) ? 5 : 1;
             markedNodes = Map.Instance.mapnav.NodeIndicesAround(activePlayer.mainBuilding.tile.node.idx, searchLvl, false, PlacementValidationCallback);
-            unitHlp = null; 
             if(unitForPlacement.type == Unit.UnitType.Harvester)
             {
                 for(int i = 0; i < activePlayer.harvesters.Count; i ++)

@@ -13,9 +13,7 @@ namespace Battlemass
         {
             public int Compare(object x, object y)
             {
-                RaycastHit hitX = (RaycastHit)x;
-                float distance = hitX.distance;
-                return distance.CompareTo(((RaycastHit)y).distance);
+                return ((RaycastHit)x).distance.CompareTo(((RaycastHit)y).distance);
             }
         }
     }

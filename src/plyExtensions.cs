@@ -6,8 +6,7 @@ public static class plyExtensions
 	
 	private static string GetHex(this Color color, int num)
 	{
-		string hex = string.Empty + "0123456789ABCDEF"[num];
-		return hex;
+		return string.Empty + "0123456789ABCDEF"[num];
 	}
 	
 	private static int HexToInt(this Color color, char hexChar)

@@ -56,7 +56,7 @@ namespace Battlemass
 
         public static void SetPrefsBool(string key, bool value)
         {
-            PlayerPrefs.SetInt(key, (!value) ? 0 : 1);
+            PlayerPrefs.SetInt(key, value ? 1 : 0);
         }
 
         /// <summary>
