@@ -56,8 +56,8 @@ public class BattlemassUI : MonoBehaviour {
 	/// <summary>
 	/// Accept and cancel callbacks for the input dialog. They are replaced on every ShowInput.
 	/// </summary>
-	private GeneralCallback inputCallback1;
-	private GeneralCallback inputCallback2;
+	private GeneralCallback inputAcceptCallback;
+	private GeneralCallback inputCancelCallback;
 	/// <summary>
 	/// Cached rect of the tutorial message box. TutorialMessage moves its anchors and pivot.
 	/// </summary>
@@ -634,7 +634,7 @@ public class BattlemassUI : MonoBehaviour {
 	// Input
 
 	public void ShowInput(char icon, string label1, string text1, string label2, string text2, GeneralCallback acceptCallback, GeneralCallback cancelCallback = null) {
-		inputCallback1 = acceptCallback; inputCallback2 = cancelCallback;
+		inputAcceptCallback = acceptCallback; inputCancelCallback = cancelCallback;
 		
 		inputScreen.SetActive(true);
 		inputScreen.transform.FindChild("Bar/FAIcon").GetComponent<Text>().text = icon.ToString();
@@ -664,12 +664,12 @@ public class BattlemassUI : MonoBehaviour {
 	/// </summary>
 	public void OnInputAccept () {
 		inputScreen.SetActive(false);
-		if (inputCallback1 != null) { inputCallback1(); }
+		if (inputAcceptCallback != null) { inputAcceptCallback(); }
 	}
 
 	public void OnInputCancel () {
 		inputScreen.SetActive(false);
-		if (inputCallback2 != null) { inputCallback2(); }
+		if (inputCancelCallback != null) { inputCancelCallback(); }
 	}
 	
 	//----------
@@ -886,7 +886,7 @@ public class BattlemassUI : MonoBehaviour {
 		if (GameGlobal.Instance.sessionType == SessionType.None) { return; }
 		if (GameSession.Instance.phase == Phase.Build) {
 			// The build menu can also be opened for Harvester units here, even though the Build
-			// button is only shown for Command units.
+			// button is only shown for Base units.
 			if (GameSession.Instance.selectedUnit.type == Unit.UnitType.Base || GameSession.Instance.selectedUnit.type == Unit.UnitType.Harvester) {
 				ShowBuildMenu(true);
 			}

@@ -140,7 +140,7 @@ namespace Battlemass
 			}
 			else
 			{
-				// Off a ramp the unit snaps height: before 75% of the step it stays at orig.y,
+				// Off a ramp the unit snaps height: before half of the step it stays at orig.y,
 				// after that at dest.y (squared ratio 0.25 equals half distance remaining).
 				float distDiff = ( dest-_tr.position ).sqrMagnitude / ( dest-orig ).sqrMagnitude;
 				pos.y = ( distDiff >= 0.25f ? orig.y : dest.y );

@@ -40,11 +40,11 @@ namespace Battlemass
 					Spline.Interp( path, 1f)
 				};
 
-			// Used as the DOPath duration in seconds, proportional to distance: a 10-unit shot
+			// The DOPath duration in seconds, proportional to distance: a 10-unit shot
 			// takes 2 s, or 1 s with fast combat.
-			var speed = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
+			var duration = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
 			missileFX.transform
-				.DOPath(interpolated, speed, PathType.CatmullRom)
+				.DOPath(interpolated, duration, PathType.CatmullRom)
 				.SetEase(Ease.Linear)
 				.OnComplete(() => OnAttackFXMoveCompleted(missileFX, new Vector3(targetPoint.x, targetPoint.y, targetPoint.z)));
 

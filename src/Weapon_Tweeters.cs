@@ -56,9 +56,9 @@ namespace Battlemass
 
                 // DOPath duration in seconds, scaled by each missile's own distance, so missiles
                 // from different offsets may land at slightly different times.
-                var speed = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
+                var duration = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
                 missileFX.transform
-                    .DOPath(interpolated, speed, PathType.CatmullRom)
+                    .DOPath(interpolated, duration, PathType.CatmullRom)
                     .SetEase(Ease.Linear)
                     .OnComplete(() => OnAttackFXMoveCompleted(missileFX, new Vector3(targetPoint.x, targetPoint.y, targetPoint.z)));
 

@@ -41,9 +41,9 @@ namespace Battlemass
 						Spline.Interp( path, 1f)
 					};
 
-				var speed = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
+				var duration = GameGlobal.Instance.gameSettings.fastCombat ? dist * 0.1f : dist * 0.2f;
 				missileFX.transform
-					.DOPath(interpolated, speed, PathType.CatmullRom)
+					.DOPath(interpolated, duration, PathType.CatmullRom)
 					.SetEase(Ease.Linear)
 					.OnComplete(() => OnAttackFXMoveCompleted(missileFX, new Vector3(targetPoint.x, targetPoint.y, targetPoint.z)));
 
